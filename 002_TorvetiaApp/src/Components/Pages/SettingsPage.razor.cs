@@ -1,0 +1,5 @@
+namespace Torvetia.App.Components.Pages;
+
+public partial class SettingsPage
+{
+}

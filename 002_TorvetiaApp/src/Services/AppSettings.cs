@@ -1,0 +1,74 @@
+namespace Torvetia.App.Services;
+
+/// <summary>
+/// A device-local override that wins over the build default. This does not involve
+/// the server at all — the phone chooses where to connect.
+/// </summary>
+public sealed class AppSettings
+{
+    private Microsoft.Maui.Storage.IPreferences fb;
+
+    public AppSettings(Microsoft.Maui.Storage.IPreferences preferences)
+    {
+        this.fb = preferences;
+    }
+
+    /// <summary>Whether this build lets the user edit the server settings.</summary>
+    public static bool ServerEditable =>
+        string.Equals(BuildDefaults.Get("TORVETIA_SERVER_EDITABLE", "false"), "true", StringComparison.OrdinalIgnoreCase);
+
+    /// <summary>True for on-device-only use — no server address, or LocalStack switched on.</summary>
+    public bool LocalMode =>
+        Microsoft.Maui.Storage.Preferences.Default.Get("LocalStack", false)
+        || string.IsNullOrEmpty(ApiUrl)
+        || Microsoft.Maui.Storage.Preferences.Default.Get("StartPreview", false);
+
+    public bool HasApiUrl => !string.IsNullOrWhiteSpace(ApiUrl);
+
+    /// <summary>The server URL: a device override wins, then the build's default.</summary>
+    public string ApiUrl
+    {
+        get => fb.Get("ApiUrl", DefaultApiUrl);
+        set => fb.Set("ApiUrl", value?.Trim() ?? "");
+    }
+
+    /// <summary>The audio source this app plays at.</summary>
+    public string SelectedService
+    {
+        get => Service.DeviceForApp(OperatingSystem.IsAndroid(), fb.Get<string>("SelectedService", null));
+        set => fb.Set("SelectedService", value?.Trim() ?? "");
+    }
+
+    /// <summary>The App key sent to the server, when the build does not carry one.</summary>
+    public string? AppKey
+    {
+        get => string.IsNullOrWhiteSpace(fb.Get("AppKey", "")) ? null : fb.Get("AppKey", "")!.Trim();
+        set => fb.Set("AppKey", value?.Trim() ?? "");
+    }
+
+    /// <summary>This device's party credential, or null before the setup screen mints it.</summary>
+    public string? DeviceCredential
+    {
+        get => fb.Get<string>("DeviceCredential", null);
+        set { if (string.IsNullOrEmpty(value)) fb.Remove("DeviceCredential"); else fb.Set("DeviceCredential", value); }
+    }
+
+    /// <summary>The raw anonymous id, for display.</summary>
+    public string DisplayDeviceId => PartyDeviceId.Get(fb);
+
+    /// <summary>Device name + anonymous id, so the server can drop an offline device from the player list.</summary>
+    public string DeviceId => Label == null ? DisplayDeviceId : $"{Label}|{DisplayDeviceId}";
+
+    /// <summary>The device's model name, or null when the platform has nothing better.</summary>
+    private static string Label =>
+#if ANDROID
+        Android.OS.Build.Model;
+#elif IOS
+        UIKit.UIDevice.CurrentDevice.Model;
+#else
+        null;
+#endif
+
+    /// <summary>The build's default server, or empty when none is baked in.</summary>
+    private static string DefaultApiUrl => BuildDefaults.ApiUrl;
+}
