@@ -10,7 +10,6 @@ using Microsoft.Maui.Storage;
 using Torvetia.App.Services;
 using Torvetia.Core.Contracts;
 using Torvetia.Core.Party;
-using Torvetia.UI.ViewModels;
 
 namespace Torvetia.App;
 

@@ -36,6 +36,26 @@ public sealed record AdSettings
     /// <summary>True when any ad surface is switched on. Every surface still
     /// checks its own flag too.</summary>
     public bool AnyEnabled => BannerEnabled || InterstitialEnabled;
+
+    /// <summary>Holds ads off for a number of seconds after the app starts.</summary>
+    public AdCancellationDelay CancellationDelay { get; init; } = new();
+
+    // The build's baked ad rules (BuildDefaults.AdDefaults).
+    public bool Enabled { get; init; }
+    public string? AdUnit { get; init; }
+    public int FreeArrows { get; init; }
+    public int AdModePoints { get; init; }
+    public bool OnSplash { get; init; }
+    public string? RewardedId { get; init; }
+    public string? BannerId { get; init; }
+    public string? InterstitialId { get; init; }
+}
+
+/// <summary>A wait before any banner shows. Active while it asks for any seconds.</summary>
+public sealed record AdCancellationDelay
+{
+    public int Seconds { get; init; }
+    public bool Active => Seconds > 0;
 }
 
 /// <summary>
@@ -49,4 +69,25 @@ public sealed class InterstitialPacer
     public int SongsSinceLastAd { get; private set; }
 
     private int lastCountedCardId = -1;
+
+    /// <summary>True while a screen is open on which no banner may show.</summary>
+    public bool OnSensitiveScreen { get; set; }
+
+    /// <summary>Counts one opened song.</summary>
+    public void OpenedSong() => SongsSinceLastAd++;
+
+    /// <summary>
+    /// True when an interstitial is due: interstitials are on and at least InterstitialEverySongs
+    /// (held to 3–100) songs were opened since the last one. Taking it starts the count again;
+    /// <paramref name="songs"/> is the count it had.
+    /// </summary>
+    public bool TryTake(AdSettings settings, out int songs)
+    {
+        songs = SongsSinceLastAd;
+        var every = Math.Clamp(settings.InterstitialEverySongs, AdSettings.MinEverySongs, AdSettings.MaxEverySongs);
+        if (!settings.InterstitialEnabled || songs < every)
+            return false;
+        SongsSinceLastAd = 0;
+        return true;
+    }
 }

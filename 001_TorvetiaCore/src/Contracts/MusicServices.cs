@@ -49,3 +49,20 @@ public static class MusicServices
         new MusicServiceInfo(Deezer, "Deezer", "Deezer"),
     };
 }
+
+/// <summary>
+/// One music service: its contract key and how the app names it. AndroidScheme is the key under
+/// which the app's installed-apps tables know the service's app: the contract key without its
+/// underscore ("youtube_music" → "youtubemusic").
+/// </summary>
+public sealed class MusicServiceInfo(string key, string shortDisplayName, string longDisplayName)
+{
+    public string Key { get; } = key;
+    public string ShortDisplayName { get; } = shortDisplayName;
+    public string LongDisplayName { get; } = longDisplayName;
+
+    /// <summary>The name the screens show.</summary>
+    public string DisplayName => ShortDisplayName;
+
+    public string AndroidScheme => Key.Replace("_", "");
+}

@@ -10,7 +10,7 @@ using Torvetia.App.Services.Ads;
 namespace Torvetia.App.Components.Pages;
 
 [Route("/settings")]
-public class SettingsPage : ComponentBase
+public partial class SettingsPage : ComponentBase
 {
     private static readonly Type LocalModeSettingsType;
 
