@@ -1,5 +1,6 @@
 /*
- * Application root that holds a reference to the app's ad service.
+ * Application root that holds a reference to the app's ad service and opens the one window on the
+ * main page.
  */
 using Microsoft.Extensions.DependencyInjection;
 using Torvetia.App.Services.Ads;
@@ -10,4 +11,12 @@ namespace Torvetia.App;
 public partial class App : Microsoft.Maui.Controls.Application
 {
     private readonly IAdService _ads;
+
+    public App(IAdService ads)
+    {
+        InitializeComponent();
+        _ads = ads;
+    }
+
+    protected override Window CreateWindow(IActivationState? activationState) => new(new MainPage(_ads));
 }

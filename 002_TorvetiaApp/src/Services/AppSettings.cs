@@ -72,3 +72,29 @@ public sealed class AppSettings
     /// <summary>The build's default server, or empty when none is baked in.</summary>
     private static string DefaultApiUrl => BuildDefaults.ApiUrl;
 }
+
+/// <summary>The music service a device plays on.</summary>
+public static class Service
+{
+    /// <summary>The stored choice, else the platform's own: Spotify on Android, Apple Music elsewhere.</summary>
+    public static string DeviceForApp(bool isAndroid, string? stored) =>
+        !string.IsNullOrWhiteSpace(stored) ? stored
+        : isAndroid ? Torvetia.Core.Contracts.MusicServices.Spotify : Torvetia.Core.Contracts.MusicServices.AppleMusic;
+}
+
+/// <summary>This device's anonymous id: made once, then kept in the preferences.</summary>
+public static class PartyDeviceId
+{
+    private const string Key = "party.device-id";
+
+    public static string Get(Microsoft.Maui.Storage.IPreferences prefs)
+    {
+        var id = prefs.Get<string?>(Key, null);
+        if (string.IsNullOrEmpty(id))
+        {
+            id = Guid.NewGuid().ToString("N");
+            prefs.Set(Key, id);
+        }
+        return id;
+    }
+}

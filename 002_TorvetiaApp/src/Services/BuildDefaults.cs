@@ -28,7 +28,7 @@ public static class BuildDefaults
         Enabled = true,
         AdUnit = Get("ADS_UNIT", "<ADMOB_AD_UNIT_ID>"),
         FreeArrows = int.TryParse(Get("ADS_FREE_ARROWS", "5"), out var f) ? f : 5,
-        EveryNth = int.TryParse(Get("ADS_EVERY_NTH", "81"), out var n) ? n : 81,
+        InterstitialEverySongs = int.TryParse(Get("ADS_EVERY_NTH", "81"), out var n) ? n : 81,
         AdModePoints = int.TryParse(Get("ADS_MODE_POINTS", "15"), out var p) ? p : 15,
         OnSplash = true,
         RewardedId = Get("ADS_REWARDED_ID", "<ADMOB_REWARDED_ID>"),
@@ -57,5 +57,33 @@ public static class BuildDefaults
         // fallback.
         var raw = (Environment.GetEnvironmentVariable(key) ?? "").Trim();
         return raw.Length == 0 ? fallback : raw;
+    }
+}
+
+/// <summary>The key=value lines baked into the app package at build time.</summary>
+public static class BuildValues
+{
+    /// <summary>
+    /// Reads the packaged file's key=value lines. Gives nothing where the package has no such file,
+    /// as off the device, so the environment fills in.
+    /// </summary>
+    public static Dictionary<string, string> Load(string fileName)
+    {
+        var values = new Dictionary<string, string>();
+        try
+        {
+            using var reader = new StreamReader(FileSystem.OpenAppPackageFileAsync(fileName).GetAwaiter().GetResult());
+            while (reader.ReadLine() is { } line)
+            {
+                var at = line.IndexOf('=');
+                if (at > 0 && !line.TrimStart().StartsWith('#'))
+                    values[line[..at].Trim()] = line[(at + 1)..].Trim();
+            }
+        }
+        catch
+        {
+            // No packaged file (or no package at all): nothing is baked.
+        }
+        return values;
     }
 }

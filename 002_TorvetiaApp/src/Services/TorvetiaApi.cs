@@ -52,6 +52,10 @@ public sealed class TorvetiaApi
     public Task TestAsync(string apiUrl, string? appKey, CancellationToken ct) =>
         SendAsync<AppConfig>(HttpMethod.Get, "/v1/config", null, ct, apiUrl, appKey);
 
+    /// <summary>Asks for a snippet's audio; a failure throws ApiException with its status (415: not music).</summary>
+    public async Task CheckAudioAsync(string url, CancellationToken ct) =>
+        (await SendRawAsync(HttpMethod.Get, url, null, _settings.AppKey, ct)).Dispose();
+
     /// <summary>The server's address as the settings give it now, without a trailing slash.</summary>
     internal string BaseUrl => _settings.ApiUrl.TrimEnd('/');
 
@@ -66,16 +70,29 @@ public sealed class TorvetiaApi
         var baseUrl = (apiUrl ?? BaseUrl).Trim().TrimEnd('/');
         if (baseUrl.Length == 0)
             throw new ApiException("No server address is set.");
-        // The build's key wins; the device's key is sent only when the build carries none.
-        var key = BuildDefaults.AppKey is { Length: > 0 } baked ? baked : apiUrl is null ? _settings.AppKey : appKey;
+        using var response = await SendRawAsync(method, baseUrl + path, content, apiUrl is null ? _settings.AppKey : appKey, ct);
+        try
+        {
+            return (await response.Content.ReadFromJsonAsync<T>(WireJson.Options, ct))!;
+        }
+        catch (System.Text.Json.JsonException e)
+        {
+            throw new ApiException("The server's answer could not be read.", response.StatusCode, e);
+        }
+    }
 
+    private async Task<HttpResponseMessage> SendRawAsync(HttpMethod method, string url, HttpContent? content,
+        string? deviceKey, CancellationToken ct)
+    {
+        // The build's key wins; the device's key is sent only when the build carries none.
+        var key = BuildDefaults.AppKey is { Length: > 0 } baked ? baked : deviceKey;
         HttpResponseMessage response;
         try
         {
-            using var request = new HttpRequestMessage(method, baseUrl + path) { Content = content };
+            using var request = new HttpRequestMessage(method, url) { Content = content };
             if (!string.IsNullOrWhiteSpace(key))
                 request.Headers.Add("X-App-Key", key.Trim());
-            response = await _http.SendAsync(request, ct);
+            response = await _http.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, ct);
         }
         catch (Exception e) when (e is HttpRequestException or InvalidOperationException or UriFormatException
                                       || (e is TaskCanceledException && !ct.IsCancellationRequested))
@@ -83,20 +100,11 @@ public sealed class TorvetiaApi
             throw new ApiException($"Can't reach the server ({e.Message}).", null, e);
         }
 
-        using (response)
-        {
-            if (!response.IsSuccessStatusCode)
-                throw new ApiException($"The server answered {(int)response.StatusCode} {response.ReasonPhrase}.",
-                    response.StatusCode);
-            try
-            {
-                return (await response.Content.ReadFromJsonAsync<T>(WireJson.Options, ct))!;
-            }
-            catch (System.Text.Json.JsonException e)
-            {
-                throw new ApiException("The server's answer could not be read.", response.StatusCode, e);
-            }
-        }
+        if (response.IsSuccessStatusCode)
+            return response;
+        response.Dispose();
+        throw new ApiException($"The server answered {(int)response.StatusCode} {response.ReasonPhrase}.",
+            response.StatusCode);
     }
 }
 

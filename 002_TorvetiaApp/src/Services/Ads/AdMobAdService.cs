@@ -22,12 +22,28 @@ public sealed partial class AdMobAdService : AdServiceBase
     private IInterstitialAd? _interstitial;
     private bool _consentAsked;
 
+    public AdMobAdService(IPreferences prefs, IAdConsentService consent, IInterstitialAdService interstitials)
+        : base(prefs)
+    {
+        _consent = consent;
+        _interstitials = interstitials;
+    }
+
     public override bool Supported => DeviceInfo.Platform == DevicePlatform.Android
         || DeviceInfo.Platform == DevicePlatform.iOS;
 
     protected override bool CanRequestAds => _consent.CanRequestAds();
 
     public override bool PrivacyOptionsRequired => false;
+
+    /// <summary>Asks for consent once; the app goes on without waiting for the answer.</summary>
+    protected override void StartConsent()
+    {
+        if (_consentAsked)
+            return;
+        _consentAsked = true;
+        _consent.LoadAndShowConsentFormIfRequired();
+    }
 
     protected override async Task<bool> ShowInterstitialAsync()
     {

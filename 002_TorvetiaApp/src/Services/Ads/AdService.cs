@@ -51,12 +51,14 @@ public interface IAdService
 
 public abstract class AdServiceBase : IAdService
 {
-    private IPreferences _prefs;
+    private readonly IPreferences _prefs;
     private const string RemoteKey = "ads_remote";
 
     private readonly InterstitialPacer _pacer = new();
     private bool _onScanScreen;
     private bool _started;
+
+    protected AdServiceBase(IPreferences prefs) => _prefs = prefs;
 
     public abstract bool Supported { get; }
     protected abstract bool CanRequestAds { get; }
@@ -64,7 +66,7 @@ public abstract class AdServiceBase : IAdService
     protected abstract Task<bool> ShowInterstitialAsync();
 
     public AdSettings Settings { get; private set; } = new();
-    public bool BannerVisible => Settings.Banner.Show && !Settings.CancellationDelay.Active
+    public bool BannerVisible => Settings.BannerEnabled && !Settings.CancellationDelay.Active
                                  && _onScanScreen && !_pacer.OnSensitiveScreen && CanRequestAds;
     public virtual bool PrivacyOptionsRequired => false;
 
@@ -78,7 +80,7 @@ public abstract class AdServiceBase : IAdService
 
         StartConsent();
 
-        var remote = _prefs.GetString(RemoteKey, null);
+        var remote = _prefs.Get<string?>(RemoteKey, null);
         if (remote is not null)
             Settings = JsonSerializer.Deserialize<AdSettings>(remote) ?? new();
 
@@ -96,6 +98,8 @@ public abstract class AdServiceBase : IAdService
         if (Settings.CancellationDelay.Active)
         {
             await Task.Delay(TimeSpan.FromSeconds(Settings.CancellationDelay.Seconds), ct);
+            // Waited out: the banner may show from now on.
+            Settings = Settings with { CancellationDelay = new() };
             BannerChanged?.Invoke(this, EventArgs.Empty);
         }
     }
@@ -112,7 +116,7 @@ public abstract class AdServiceBase : IAdService
 
     public async Task ShowInterstitialIfDueAsync()
     {
-        if (!_pacer.TryTake(Settings.Interstitial, out _) || !CanRequestAds)
+        if (!_pacer.TryTake(Settings, out _) || !CanRequestAds)
             return;
         // Any refusal still uses the slot.
         await ShowInterstitialAsync();
@@ -122,9 +126,10 @@ public abstract class AdServiceBase : IAdService
 }
 
 /// <summary>No-op on platforms without mobile ad SDKs (desktop, web).</summary>
-public sealed partial class NoAdService : AdServiceBase
+public sealed partial class NoAdService(IPreferences prefs) : AdServiceBase(prefs)
 {
     public override bool Supported => false;
+    protected override void StartConsent() { }
     protected override bool CanRequestAds => false;
     protected override Task<bool> ShowInterstitialAsync() => Task.FromResult(false);
 }
