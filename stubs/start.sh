@@ -3,7 +3,7 @@
 # Open http://127.0.0.1:5000 in a browser. Ctrl+C stops both.
 set -euo pipefail
 cd "$(dirname "$0")/.."
-dotnet build Torvetia.sln -v q -nologo
+dotnet build Torvetia.slnx -v q -nologo
 trap 'kill 0' EXIT
 dotnet run --no-build --project stubs/Server -- --urls http://127.0.0.1:5180 &
 TORVETIA_API_URL=http://127.0.0.1:5180 \
