@@ -1,7 +1,7 @@
 /*
  * Host stand-in: the phone and its web view are a host these machines lack. This short ASP.NET Core
  * Blazor Server program does the phone's part and no more: it gives MAUI Essentials the device's
- * part (Device.cs), calls the app's own registration, and renders the app's Routes in a browser.
+ * part (HostDevice.cs), calls the app's own registration, and renders the app's Routes in a browser.
  * Settings come from the environment: TORVETIA_API_URL (the server), TORVETIA_INSTALLED_APPS
  * (the app schemes reported as installed, comma-separated), TORVETIA_PHOTOS (the media picker's
  * folder) and TORVETIA_HOST_DATA (where preferences and app data are kept).
@@ -11,11 +11,11 @@ using Torvetia.Host;
 
 var data = Environment.GetEnvironmentVariable("TORVETIA_HOST_DATA") is { Length: > 0 } folder
     ? folder : Path.Combine(Path.GetTempPath(), "torvetia-host");
-Device.Install(data, AppContext.BaseDirectory, Path.Combine(data, "preferences.json"));
+HostDevice.Install(data, AppContext.BaseDirectory, Path.Combine(data, "preferences.json"));
 foreach (var scheme in (Environment.GetEnvironmentVariable("TORVETIA_INSTALLED_APPS") ?? "")
              .Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
-    Device.Installed.Add(scheme);
-Device.PhotoFolder = Environment.GetEnvironmentVariable("TORVETIA_PHOTOS");
+    HostDevice.Installed.Add(scheme);
+HostDevice.PhotoFolder = Environment.GetEnvironmentVariable("TORVETIA_PHOTOS");
 
 var builder = WebApplication.CreateBuilder(args);
 builder.WebHost.UseStaticWebAssets();

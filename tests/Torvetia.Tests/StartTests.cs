@@ -34,6 +34,9 @@ public class StartTests
             .Distinct()
             .ToList();
         Assert.NotEmpty(injected);
-        Assert.All(injected, type => Assert.NotNull(app.Services.GetService(type)));
+        // MudBlazor's own services need the web view's navigation manager to be made: registered is enough.
+        var registered = app.Services.GetRequiredService<IServiceProviderIsService>();
+        Assert.All(injected, type => Assert.True(type.Namespace == "MudBlazor"
+            ? registered.IsService(type) : app.Services.GetService(type) is not null, type.Name));
     }
 }

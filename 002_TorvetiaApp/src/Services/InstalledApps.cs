@@ -3,8 +3,9 @@
  * launcher either to check for or to open those links. IsInstalledAsync asks whether the launcher
  * can open the service's scheme. OpenStoreAsync first tries to launch that scheme and, if that
  * fails, a per-platform store link built by StoreUri. All three tables are static and share the
- * same service keys. A key missing from a table yields no link for that step, and every launcher
- * call runs on the main thread.
+ * same service keys, which are MusicServiceInfo.AndroidScheme (the contract key without its
+ * underscore: "youtube_music" → "youtubemusic"). A key missing from a table yields no link for that
+ * step, and every launcher call runs on the main thread.
  */
 using System.Collections.Generic;
 
@@ -32,6 +33,9 @@ public sealed class InstalledApps
         ["touchbeat"] = "chat.mirai.tidalbeats",
         ["youtubemusic"] = "com.google.android.apps.youtube.music",
         ["youtubetv"] = "com.google.android.youtube.tv",
+        ["applemusic"] = "com.apple.android.music",
+        ["deezer"] = "deezer.android.app",
+        ["youtube"] = "com.google.android.youtube",
     };
 
     private static readonly Dictionary<string, string> AppSchemes = new()
@@ -45,12 +49,15 @@ public sealed class InstalledApps
         ["touchbeat"] = "touchbeat:",
         ["youtubemusic"] = "vnd.youtube.music:",
         ["youtubetv"] = "vnd.youtube:",
+        ["applemusic"] = "music:",
+        ["deezer"] = "deezer:",
+        ["youtube"] = "youtube:",
     };
 
     // App Store ids, used for the iOS store fallback link.
     private static readonly Dictionary<string, string> AppStoreIds = new()
     {
-        ["spotify"] = "0",
+        ["spotify"] = "324684580",
         ["tidal"] = "0",
         ["soundcloud"] = "336353151",
         ["wav"] = "6770797491",
@@ -59,6 +66,9 @@ public sealed class InstalledApps
         ["touchbeat"] = "0",
         ["youtubemusic"] = "1017492454",
         ["youtubetv"] = "1017492454",
+        ["applemusic"] = "1108187390",
+        ["deezer"] = "292738169",
+        ["youtube"] = "544007664",
     };
 
     /// <summary>

@@ -1,7 +1,8 @@
 /*
  * Gets camera permission, then shows a modal scanner page over the first window's page and waits
  * for the value it reports. Permission is requested only when not already granted. A denial
- * returns an Unsupported outcome without showing any page.
+ * returns a PermissionDenied outcome without showing any page. The scanner contract and the three
+ * ways a scan attempt can end follow the service.
  */
 using MauiApplication = Microsoft.Maui.Controls.Application;
 
@@ -30,16 +31,19 @@ public sealed class ScannerService : IScannerService
         // Any result other than Granted after the request ends the scan here.
         if (status != PermissionStatus.Granted)
         {
-            return new ScanOutcome(ScanOutcomeKind.Unsupported);
+            return new ScanOutcome(ScanOutcomeKind.PermissionDenied);
         }
 
-        var page = new LiveCodeScannerPage();
+        var page = new ScannerPage();
         // The page is pushed on the main thread and awaited, so it is shown before the wait for
         // its result begins.
         await MainThread.InvokeOnMainThreadAsync(() => CurrentPage().Navigation.PushModalAsync(page, true));
-        var value = await page.WaitForResultAsync();
-        return new ScanOutcome(ScanOutcomeKind.TrueRandomQr, value);
+        var value = await page.Result;
+        return new ScanOutcome(value is null ? ScanOutcomeKind.Cancelled : ScanOutcomeKind.Scanned, value);
     }
+
+    /// <summary>Opens this app's page in the system settings, where camera access can be given.</summary>
+    public void OpenAppSettings() => AppInfo.Current.ShowSettingsUI();
 
     // The page of the app's first window, used to push the scanner page.
     private static Page CurrentPage()
@@ -47,3 +51,12 @@ public sealed class ScannerService : IScannerService
         return (MauiApplication.Current?.Windows[0].Page)!;
     }
 }
+
+// Scanner contract and the three ways a scan attempt can end.
+public interface IScannerService
+{
+    Task<ScanOutcome> ScanAsync();
+    void OpenAppSettings();
+}
+
+public enum ScanOutcomeKind { Scanned, Cancelled, PermissionDenied }

@@ -42,7 +42,10 @@ public partial class Game : IDisposable
     private LookupStep _lookupStep = LookupStep.Looking;
     private CancellationTokenSource? _lookupCts;
     private SongDto? _song;
+    private PlaybackLinkDto? _link; // the link the player starts
     private PlayerState _player = PlayerState.Idle;
+    private ReportOutcome? _reported;
+    private bool _cameraDenied;
 
     private bool _notOnService;
     private PlaybackLinkDto? _alternative;
@@ -141,7 +144,8 @@ public partial class Game : IDisposable
     {
         // The message is set before the browser opens and stays in place afterwards.
         _message = "Getting it…";
-        await Browser.OpenAsync(InstalledApps.AppStoreLink(service));
+        if (!await InstalledApps.OpenStoreAsync(service))
+            _error = "There is no store link for this app.";
     }
 
     private Task PickModeAsync(GameMode mode)
@@ -192,5 +196,216 @@ public partial class Game : IDisposable
         Lookup,
         Player,
         Unknown,
+    }
+
+    /// <summary>A music service as the Sources screen lists it. ServiceDomain is its contract key.</summary>
+    private sealed record MusicSourceOption(MusicServiceInfo Service, string DisplayName, bool Installed)
+    {
+        public string ServiceDomain => Service.Key;
+    }
+
+    /// <summary>Where the server's lookup of the card stands.</summary>
+    private enum LookupStep { Looking, Resolving, NotFound }
+
+    /// <summary>Where the song's start stands.</summary>
+    private enum PlayerState { Idle, Starting, Playing, Failed }
+
+    /// <summary>Shows <paramref name="screen"/>, keeps it and the mode in GameMemory and tells the ads
+    /// whether the scan screen is open. A new screen starts without the last one's error.</summary>
+    private void SetScreen(GameScreen screen)
+    {
+        _screen = screen;
+        _error = null;
+        _message = "";
+        Memory.Screen = screen.ToString();
+        Memory.Mode = _mode;
+        Ads.SetOnScanScreen(screen == GameScreen.Scanner);
+    }
+
+    private void PickSource(MusicSourceOption option)
+    {
+        _selectedService = option.ServiceDomain;
+        SetScreen(GameScreen.Modes);
+    }
+
+    /// <summary>Opens the scanner screen (after an interstitial when one is due) and scans a card.</summary>
+    private async Task StartScanning()
+    {
+        await Ads.ShowInterstitialIfDueAsync();
+        SetScreen(GameScreen.Scanner);
+        // Once per session; it can wait out the ads' cancellation delay, so the page does not wait.
+        _ = Ads.StartAsync(Api, _disposed.Token);
+        await ScanAsync();
+    }
+
+    /// <summary>Scans a card with the camera and looks it up. A denied or missing camera shows an
+    /// error and keeps the scanner screen.</summary>
+    private async Task ScanAsync()
+    {
+        _error = null;
+        _cameraDenied = false;
+        ScanOutcome outcome;
+        try
+        {
+            outcome = await Scanner.ScanAsync();
+        }
+        catch (Exception e)
+        {
+            _error = $"The camera can't be used here ({e.Message}).";
+            return;
+        }
+
+        if (_disposed.IsCancellationRequested)
+            return;
+        if (outcome.Kind == ScanOutcomeKind.PermissionDenied)
+        {
+            _cameraDenied = true;
+            _error = "Camera access is off. Allow it in the app's settings to scan cards.";
+        }
+        else if (outcome.Kind == ScanOutcomeKind.Scanned)
+        {
+            _qr = outcome.Value;
+            await LookupAsync(false);
+        }
+    }
+
+    /// <summary>Looks up the scanned code, or else the typed card link, and opens the player once the
+    /// server finds the song. A retry keeps showing the resolving step while it asks again.</summary>
+    private async Task LookupAsync(bool retry)
+    {
+        _lookupCts?.Cancel();
+        _lookupCts = CancellationTokenSource.CreateLinkedTokenSource(_disposed.Token);
+        var ct = _lookupCts.Token;
+        SetScreen(GameScreen.Lookup);
+        _lookupStep = retry ? LookupStep.Resolving : LookupStep.Looking;
+
+        ScanResponse response;
+        try
+        {
+            response = await Api.LookupAsync(_qr ?? _cardLink ?? "", ct);
+        }
+        catch (ApiException e)
+        {
+            _error = e.Message;
+            return;
+        }
+        catch (OperationCanceledException)
+        {
+            return;
+        }
+
+        if (response is not { Status: ScanStatus.Found, Song: { } song })
+        {
+            _lookupStep = response.Status == ScanStatus.Resolving ? LookupStep.Resolving : LookupStep.NotFound;
+            return;
+        }
+
+        // The picked service's own link; without a pick, the server's choice. When the song is not
+        // on the picked service, the server's best link is offered instead.
+        var links = new[] { response.Play }.Concat(response.Alternatives ?? []).OfType<PlaybackLinkDto>().ToList();
+        _song = song;
+        _link = _selectedService is null ? response.Play : links.FirstOrDefault(l => l.Service == _selectedService);
+        _notOnService = _link is null;
+        _alternative = _notOnService ? links.FirstOrDefault() : null;
+        _alternativeInfo = MusicServices.All.FirstOrDefault(s => s.Key == _alternative?.Service);
+        _player = PlayerState.Idle;
+        _reported = null;
+        _askStayInFront = false;
+        SetScreen(GameScreen.Player);
+        Ads.SongOpened();
+        await PlayAsync();
+    }
+
+    /// <summary>Starts _link through PlaybackService, with the answer drawn over the music app. Where
+    /// that is supported but not allowed yet, it first asks, until the user plays without it.</summary>
+    private async Task PlayAsync()
+    {
+        if (_song is not { } song || _link is not { } link)
+            return;
+        _askStayInFront = StayInFront.IsSupported && !StayInFront.IsAllowed && !_stayInFrontSkipped;
+        if (_askStayInFront)
+            return;
+
+        _player = PlayerState.Starting;
+        PlaybackStart? start = null;
+        await StayInFront.OpenCoveredAsync(link.Service,
+            async () => (start = await Playback.StartAsync(song, link, _disposed.Token)).Started, _disposed.Token);
+        _player = start is { Started: true } ? PlayerState.Playing : PlayerState.Failed;
+        _message = start?.SetupNote ?? "";
+        _error = start?.Error;
+    }
+
+    private void OpenStayInFrontSetting()
+    {
+        StayInFront.OpenSetting();
+        _waitingForSetting = true;
+    }
+
+    private Task PlayWithoutStayInFrontAsync()
+    {
+        _stayInFrontSkipped = true;
+        return PlayAsync();
+    }
+
+    /// <summary>Reports the card as the wrong song and shows the server's outcome.</summary>
+    private async Task ReportWrongSongAsync()
+    {
+        try
+        {
+            _reported = (await Playback.ReportWrongSongAsync(_qr, _disposed.Token)).Outcome;
+        }
+        catch (ApiException e)
+        {
+            _error = e.Message;
+        }
+    }
+
+    /// <summary>Looks up the link typed into the card-link input, as no scanned code.</summary>
+    private Task UseCardLinkAsync()
+    {
+        if (string.IsNullOrWhiteSpace(_cardLink))
+            return Task.CompletedTask;
+        _qr = null;
+        return LookupAsync(false);
+    }
+
+    /// <summary>Moves one screen back. False on the first screen, where Back leaves the page.</summary>
+    private bool StepBack()
+    {
+        switch (_screen)
+        {
+            case GameScreen.Lookup or GameScreen.Player:
+                _lookupCts?.Cancel();
+                _ = Playback.StopAsync();
+                StayInFront.Uncover();
+                SetScreen(GameScreen.Scanner);
+                return true;
+            case GameScreen.Scanner:
+                SetScreen(GameScreen.Modes);
+                return true;
+            case GameScreen.Modes:
+                SetScreen(GameScreen.Sources);
+                return true;
+            default:
+                return false;
+        }
+    }
+
+    /// <summary>The party was put away: the game starts again from its first screen.</summary>
+    private void OnCollected(object? sender, EventArgs e) => _ = InvokeAsync(async () =>
+    {
+        _lookupCts?.Cancel();
+        SetScreen(GameScreen.Sources);
+        await RefreshInstalledAsync();
+        StateHasChanged();
+    });
+
+    public void Dispose()
+    {
+        _disposed.Cancel();
+        _lookupCts?.Cancel();
+        _backHandler?.Dispose();
+        Party.Collected -= OnCollected;
+        Ads.SetOnScanScreen(false);
     }
 }

@@ -1,10 +1,12 @@
 /*
  * Starts playback of one song card, either through a streaming service's engine or as a short
  * preview played in the app. PlaybackService remembers the current song and link, picks an engine
- * by the link's primary service, and plays a preview instead when the link's kind is "preview".
- * Failures come back as a failed PlaybackStart rather than as exceptions. The interfaces let each
- * platform supply its own preview player and its own way of drawing the answer over the music app.
+ * by the link's service, and plays a preview instead when that service is MusicServices.Preview.
+ * Failures come back as a failed PlaybackStart rather than as exceptions. For the party page it
+ * also plays timed snippets (StartSnippet / StopAsync). The interfaces let each platform supply its
+ * own preview player and its own way of drawing the answer over the music app.
  */
+using System.Net;
 using Torvetia.Core;
 using Torvetia.Core.Contracts;
 
@@ -48,6 +50,45 @@ public interface IStayInFront
     Task<bool> OpenCoveredAsync(string service, Func<Task<bool>> open, CancellationToken ct);
 
     void Uncover();
+
+    /// <summary>Lets go of the foreground so the page under the cover can leave.</summary>
+    Task ReleaseForegroundAsync();
+}
+
+/// <summary>How a start went: Started, or what to do (SetupNote) or what failed (Error).</summary>
+public sealed record PlaybackStart(bool Started, string? SetupNote, string? Error, bool PreviewMode = false);
+
+/// <summary>The starts of the preview path.</summary>
+public static class PreviewStart
+{
+    /// <summary>The server has no preview for the song: nothing plays.</summary>
+    public static PlaybackStart Nothing() => new(false, null, "There is no preview of this song.");
+}
+
+/// <summary>How a party snippet ended.</summary>
+public enum PlaybackOutcome { Finished, Error, Stopped }
+
+/// <summary>
+/// A snippet that StartSnippet plays. Status is set when it ends in Error (ErrorNotMusicStatus, or
+/// the failure's message); Ended completes with the first outcome it gets.
+/// </summary>
+public sealed class PlaybackSnippet
+{
+    private readonly TaskCompletionSource<PlaybackOutcome> _ended = new(TaskCreationOptions.RunContinuationsAsynchronously);
+
+    public string? Status { get; private set; }
+    public Task<PlaybackOutcome> Ended => _ended.Task;
+
+    /// <summary>Cancelled by StopAsync, or by the next snippet's start.</summary>
+    internal CancellationTokenSource Stopping { get; } = new();
+
+    internal void End(PlaybackOutcome outcome, string? status = null)
+    {
+        if (_ended.Task.IsCompleted)
+            return;
+        Status = status;
+        _ended.TrySetResult(outcome);
+    }
 }
 
 /// <summary>
@@ -56,6 +97,9 @@ public interface IStayInFront
 /// </summary>
 public sealed class PlaybackService
 {
+    /// <summary>A snippet's Status when the server says its entry is not music (HTTP 415).</summary>
+    public const string ErrorNotMusicStatus = "not-music";
+
     private AppSettings _settings;
     private TorvetiaApi _api;
     private IPreviewPlayer _preview;
@@ -65,18 +109,29 @@ public sealed class PlaybackService
     /// </summary>
     private readonly Dictionary<string, IPlaybackEngine> _engines = new(StringComparer.OrdinalIgnoreCase);
 
+    private PlaybackSnippet? _snippet;
+
+    public PlaybackService(AppSettings settings, TorvetiaApi api, IPreviewPlayer preview, IEnumerable<IPlaybackEngine> engines)
+    {
+        _settings = settings;
+        _api = api;
+        _preview = preview;
+        foreach (var engine in engines)
+            _engines[engine.Service] = engine;
+    }
+
     public IReadOnlyCollection<IPlaybackEngine> Engines => _engines.Values;
     public PlaybackLinkDto? CurrentLink { get; private set; }
     public SongDto? CurrentSong { get; private set; }
 
     /// The service it recommends, e.g. "spotify" — drives the attribution footer.
-    public string SelectedService => CurrentLink?.Primary?.Service ?? "songlink";
+    public string SelectedService => CurrentLink?.Service ?? "songlink";
 
     /// <summary>
-    /// True only when a link is set and its kind is exactly "preview"; with no link yet it is
-    /// false.
+    /// True only when a link is set and its service is MusicServices.Preview; with no link yet it
+    /// is false.
     /// </summary>
-    public bool PreviewMode => CurrentLink?.Kind == "preview";
+    public bool PreviewMode => CurrentLink?.Service == MusicServices.Preview;
 
     public async Task<PlaybackStart> StartAsync(SongDto song, PlaybackLinkDto link, CancellationToken ct)
     {
@@ -89,10 +144,10 @@ public sealed class PlaybackService
 
         try
         {
-            // A null primary or a service with no registered engine throws here, and the catch
-            // below turns that into a failed result carrying the message.
+            // A service with no registered engine throws here, and the catch below turns that into
+            // a failed result carrying the message.
             return !PreviewMode
-                ? await _engines[link.Primary!.Service].StartAsync(song, link, ct)
+                ? await _engines[link.Service].StartAsync(song, link, ct)
                 : await StartPreviewAsync(song, ct);
         }
         catch (Exception ex)
@@ -105,9 +160,9 @@ public sealed class PlaybackService
     {
         try
         {
-            // Asks the API for a preview by ISRC and track id; a null or empty URL means there is
+            // Asks the API for a preview by ISRC and song id; a null or empty URL means there is
             // nothing to play, so no sound is started.
-            var preview = await _api.PreviewAsync(song.Isrc, song.TrackId, ct);
+            var preview = await _api.PreviewAsync(song.Isrc, song.Id, ct);
             if (string.IsNullOrEmpty(preview.PreviewUrl))
                 return PreviewStart.Nothing();
 
@@ -128,7 +183,54 @@ public sealed class PlaybackService
         // its playback failed.
         var song = CurrentSong ?? throw new InvalidOperationException("Nothing is playing.");
         return await _api.ReportWrongSongAsync(
-            new ReportRequest(qr, song.TrackId, song.Isrc, song.Title, song.Artist), ct);
+            new ReportRequest { Qr = qr, SongId = song.Id, Service = CurrentLink!.Service, Url = CurrentLink.Url }, ct);
+    }
+
+    /// <summary>
+    /// Plays <paramref name="url"/> for <paramref name="milliseconds"/> through the preview player
+    /// once the server has checked it, ending any snippet still running. Returns at once.
+    /// </summary>
+    public PlaybackSnippet StartSnippet(string url, int milliseconds)
+    {
+        _snippet?.End(PlaybackOutcome.Stopped);
+        _snippet?.Stopping.Cancel();
+        var snippet = _snippet = new PlaybackSnippet();
+        _ = PlaySnippetAsync(snippet, url, milliseconds);
+        return snippet;
+    }
+
+    /// <summary>Stops the preview and ends a running snippet as Stopped.</summary>
+    public Task StopAsync()
+    {
+        _preview.Stop();
+        _snippet?.End(PlaybackOutcome.Stopped);
+        _snippet?.Stopping.Cancel();
+        return Task.CompletedTask;
+    }
+
+    private async Task PlaySnippetAsync(PlaybackSnippet snippet, string url, int milliseconds)
+    {
+        var ct = snippet.Stopping.Token;
+        try
+        {
+            await _api.CheckAudioAsync(url, ct);
+            await _preview.PlayAsync(url, ct);
+            await Task.Delay(milliseconds, ct);
+            _preview.Stop();
+            snippet.End(PlaybackOutcome.Finished);
+        }
+        catch (OperationCanceledException) when (ct.IsCancellationRequested)
+        {
+            snippet.End(PlaybackOutcome.Stopped);
+        }
+        catch (ApiException e) when (e.Status == HttpStatusCode.UnsupportedMediaType)
+        {
+            snippet.End(PlaybackOutcome.Error, ErrorNotMusicStatus);
+        }
+        catch (Exception e)
+        {
+            snippet.End(PlaybackOutcome.Error, e.Message);
+        }
     }
 }
 
@@ -152,6 +254,13 @@ public sealed partial class PreviewPlayer : IPreviewPlayer
         // Completes at once, so callers cannot use this task to learn when the preview finishes.
         return Task.CompletedTask;
     }
+
+    /// <summary>Silences the preview that is playing, if any.</summary>
+    public void Stop()
+    {
+        _player?.Pause();
+        _player = null;
+    }
 }
 
 /// <summary>No cover available (Android, where the answer screen shows on top already, or pre-iOS-16).</summary>
@@ -163,4 +272,13 @@ public sealed partial class NoStayInFront : IStayInFront
     /// Nothing is covered: the open delegate just runs and its result is passed back.
     /// </summary>
     public Task<bool> OpenCoveredAsync(string service, Func<Task<bool>> open, CancellationToken ct) => open();
+
+    /// <summary>There is no setting to open.</summary>
+    public void OpenSetting() { }
+
+    /// <summary>Nothing was covered.</summary>
+    public void Uncover() { }
+
+    /// <summary>Nothing holds the foreground.</summary>
+    public Task ReleaseForegroundAsync() => Task.CompletedTask;
 }

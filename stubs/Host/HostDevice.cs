@@ -15,7 +15,7 @@ using Microsoft.Maui.Storage;
 
 namespace Torvetia.Host;
 
-public static class Device
+public static class HostDevice
 {
     /// <summary>URI schemes of the apps this device reports as installed, e.g. "spotify".</summary>
     public static HashSet<string> Installed { get; } = new(StringComparer.OrdinalIgnoreCase);
