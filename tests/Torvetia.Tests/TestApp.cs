@@ -26,7 +26,7 @@ public static class TestApp
 
     [ModuleInitializer]
     internal static void Install() =>
-        Device.Install(Path.Combine(Path.GetTempPath(), "torvetia-tests", Guid.NewGuid().ToString("N")),
+        HostDevice.Install(Path.Combine(Path.GetTempPath(), "torvetia-tests", Guid.NewGuid().ToString("N")),
             Path.Combine(AppContext.BaseDirectory, "package"), null);
 
     /// <summary>The server stand-in's address.</summary>
