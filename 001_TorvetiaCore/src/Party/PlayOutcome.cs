@@ -6,12 +6,12 @@ public enum PlayOutcome
     /// <summary>A card was drawn and can play.</summary>
     Playable,
 
-    /// <summary>The game is over: nothing more is drawn.</summary>
+    /// <summary>The game is over, or its deck ran out: nothing more is drawn.</summary>
     RoundOver,
 
-    /// <summary>The drawn card matches none of the chosen modes.</summary>
+    /// <summary>No card matches the game's libraries, modes and search: the deck was empty from the start.</summary>
     NoMatching,
 
-    /// <summary>The deck has no card left to draw.</summary>
+    /// <summary>No card could be drawn: the deck has none left, or the last top-up failed.</summary>
     Exhausted,
 }

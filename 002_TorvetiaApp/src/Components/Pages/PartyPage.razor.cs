@@ -1,8 +1,10 @@
 /*
  * Runs the party game from setup to victory screen. LoadOptionsAsync fetches the server's
  * libraries and modes into _setup, and CountAsync keeps a live count of matching cards. StartAsync
- * starts the Session, then StartTurnAsync asks it for a play, PlayCardAsync plays the snippet, and
- * AutoSkipAsync and StartTurnAsync call each other until a card plays or the round ends. The
+ * starts the Session and shows the pass screen; once the phone is passed, PlayTurnAsync has
+ * StartTurnAsync ask the Session for a play, PlayCardAsync plays the snippet, and a snippet that
+ * can't play auto-skips to the next card. VerdictAsync judges the revealed card and passes the
+ * phone on, or ends the game on the victory screen. The
  * page's state lives in the fields _screen, _stage, _overview, _confirmQuit and _busy, which the
  * swap, wrong-song and back-navigation handlers check before acting. LoadOptionsAsync must finish
  * before a game starts, because the start reads the selection it seeds.
@@ -115,13 +117,16 @@ public partial class PartyPage : ComponentBase, IDisposable
     /// </summary>
     private bool _leaving;
     private IDisposable _backHandler;
-    private CancellationTokenSource _turnCts;
+    private readonly CancellationTokenSource _turnCts = new();
+    /// <summary>Set by the turn screen's Reveal once the snippet has played; the verdict clears it.</summary>
+    private bool _revealed;
     private readonly CancellationTokenSource _disposed = new();
 
     // ===================== lifecycle =====================
 
     protected override async Task OnInitializedAsync()
     {
+        _backHandler = Nav.RegisterLocationChangingHandler(OnLocationChanging);
         // The setup screen is shared with other modes — reset our own roster copy
         // (its rows hold per-game state).
         Roster.Clear();
@@ -158,7 +163,7 @@ public partial class PartyPage : ComponentBase, IDisposable
     /// <summary>
     /// Copies the current libraries and modes into new lists on each read.
     /// </summary>
-    private DeckQuery Query => new(_setup.Libraries.ToList(), _setup.SelectedModes.ToList());
+    private DeckQuery Query => new(_setup.Libraries.ToList(), _setup.SelectedModes.ToList()) { Search = _setup.SearchText };
 
     /// <summary>
     /// On failure it records the message and returns, leaving the selection untouched and making no
@@ -185,9 +190,8 @@ public partial class PartyPage : ComponentBase, IDisposable
         _setup.SelectedModes.Clear();
         foreach (var m in _options.Modes) _setup.SelectedModes.Add(m);
         // Party mode pads the roster to three rows: with one player, two blank rows are added.
-        // Solo adds none.
-        if (!Solo)
-            while (_setup.Players.Count < 3) _setup.Players.Add(new SetupPlayer(Guid.NewGuid(), null));
+        // Solo pads it to its one row.
+        while (_setup.Players.Count < (Solo ? 1 : 3)) _setup.Players.Add(new SetupPlayer(Guid.NewGuid(), null));
 
         await CountAsync();
     }
@@ -195,6 +199,13 @@ public partial class PartyPage : ComponentBase, IDisposable
     private async Task SetupChangedAsync()
     {
         await CountAsync();
+    }
+
+    /// <summary>A library's or a mode's check box: the selection changes, and the count follows.</summary>
+    private Task ToggleAsync(HashSet<string> set, string item, bool on)
+    {
+        if (on) set.Add(item); else set.Remove(item);
+        return SetupChangedAsync();
     }
 
     /// <summary>Live count of cards matching the current setup.</summary>
@@ -284,22 +295,24 @@ public partial class PartyPage : ComponentBase, IDisposable
 
     private async Task StartAsync()
     {
-        // The finally block clears _busy even if Session.Start throws.
+        // The finally block clears _busy even if Session.StartAsync throws; a failed start stays
+        // on the setup screen with a notice.
         _busy = true;
         try
         {
             // Earlier attempts that never reached a screen may have left an engine
             // running — start from silence.
             await Playback.StopAsync();
-            // Solo games take the single mode from the route, while party games take the selected
-            // modes and player names.
-            if (Solo) Session.Start(Mode, _setup.Libraries, _setup.PointLimit);
-            else Session.Start(_setup.SelectedModes, _setup.Players.Select(p => p.Name),
-                _setup.Libraries, _setup.PointLimit);
-            // Switches to the pass screen before the first turn is picked.
+            // Solo games play one player with the mistakes allowed, while party games take every
+            // player row and no mistake limit.
+            if (Solo) await Session.StartAsync(Mode, [_setup.Players[0].ToPlayer(0)], Query,
+                _setup.PointLimit, _setup.Mistakes, _disposed.Token);
+            else await Session.StartAsync(Mode, _setup.Players.Select((p, i) => p.ToPlayer(i)).ToList(), Query,
+                _setup.PointLimit, 0, _disposed.Token);
+            // The pass screen waits for the player: PlayTurnAsync picks the first turn.
             _screen = PartyPage.PartyScreen.Pass;
-            await StartTurnAsync();
         }
+        catch (ApiException) { Notify("party.start-failed", Severity.Error); }
         finally { _busy = false; }
     }
 
@@ -336,8 +349,10 @@ public partial class PartyPage : ComponentBase, IDisposable
                 // Exhausted and any other unlisted outcome fall into this branch.
                 default: skipMessage = "party.skip.could-not-draw"; break; // Exhausted
             }
-            // The skip announces itself: a flavor line leads in on the first pass.
-            await AutoSkipAsync(count == 0 ? PartyModes.PickFlavor(skipMessage) : skipMessage);
+            // The skip announces itself: a flavor line leads in on the first pass. The loop draws
+            // again itself, so the skip does not start a turn of its own.
+            Notify(count == 0 ? PartyModes.PickFlavor(skipMessage) : skipMessage);
+            await Session.SkipCardAsync();
             // A sixth consecutive skip stops the loop and shows the overview, so the skipping
             // cannot go on without end.
             if (++_autoSkips > 5)
@@ -543,9 +558,101 @@ public partial class PartyPage : ComponentBase, IDisposable
         }
     }
 
+    // ===================== turn, verdict, quit =====================
+
+    /// <summary>The pass screen's button: the player has the phone, and the turn's card plays.</summary>
+    private async Task PlayTurnAsync()
+    {
+        _screen = PartyPage.PartyScreen.Turn;
+        await StartTurnAsync();
+    }
+
     /// <summary>
-    /// The page's screens. Only Setup and Pass are assigned in this class; Turn and Over are only
-    /// checked.
+    /// The verdict on the revealed card: the next player's pass follows, or the victory screen
+    /// once the game is over.
+    /// </summary>
+    private async Task VerdictAsync(bool correct)
+    {
+        _revealed = false;
+        await Session.JudgeAsync(correct, _turnCts.Token);
+        _screen = Game.IsOver ? PartyPage.PartyScreen.Over : PartyPage.PartyScreen.Pass;
+    }
+
+    /// <summary>The quit prompt's Leave: the party is put away, its music stopped, the page left.</summary>
+    private async Task QuitAsync()
+    {
+        Session.ResetToSetup();
+        _screen = PartyPage.PartyScreen.Setup;
+        await Playback.StopAsync();
+        await BackToModesAsync();
+    }
+
+    /// <summary>A player's photo; where photos can't be taken (off the phone), a notice says so.</summary>
+    private async Task AddPhotoAsync(SetupPlayer player)
+    {
+        try { player.Photo = await Roster.AddPhotoAsync(camera: true) ?? player.Photo; }
+        catch (Exception) { Notify("party.photo-failed", Severity.Error); }
+    }
+
+    /// <summary>Clears what one game left on the page: overlays, reveal, stage and skip streak.</summary>
+    private void StartFresh()
+    {
+        _overview = _confirmQuit = _revealed = false;
+        _stage = TurnStage.Inactive;
+        _autoSkips = 0;
+        _slot = null;
+    }
+
+    public void Dispose()
+    {
+        _backHandler?.Dispose();
+        _disposed.Cancel();
+        _turnCts.Cancel();
+        _countCts?.Cancel();
+    }
+
+    // ===================== notices =====================
+
+    /// <summary>The English text of every key the page shows; "display." keys show their own rest.</summary>
+    private static readonly Dictionary<string, string> Messages = new()
+    {
+        ["camera.something-wrong"] = "Something went wrong with the photo. Try again.",
+        ["camera.not-in-collection"] = "That CD isn't in the collection.",
+        ["camera.ambiguous"] = "That cover fits more than one song. Try a closer photo.",
+        ["camera.unrecognized"] = "That CD wasn't recognized.",
+        ["party.photo-failed"] = "The photo couldn't be taken here.",
+        ["party.start-failed"] = "The game couldn't start: the server didn't answer.",
+        ["party.skip.no-match"] = "No song matches this setup.",
+        ["party.skip.no-match.flavor"] = "Silence! No song matches this setup.",
+        ["party.skip.could-not-draw"] = "No card could be drawn.",
+        ["party.skip.could-not-draw.flavor"] = "Empty-handed! No card could be drawn.",
+        ["party.not-music"] = "That card isn't music.",
+        ["party.snippet.error"] = "That song wouldn't play.",
+        ["party.skip.not-music.flavor"] = "Talk radio? On to the next card.",
+        ["party.skip.cant-play.flavor"] = "Dead air! On to the next card.",
+        ["swap.skipped.no-match"] = "No other song matches: the card stays.",
+        ["swap.skipped.no-card"] = "No card left to swap in.",
+        ["party.wrong-song.redrawn.flavor"] = "Wrong song? Here's another one.",
+        ["party.wrong-song.one.per.round.flavor"] = "No other card to draw: here it is again.",
+        ["party.next-pass"] = "I have the phone: play",
+        ["party.next-try"] = "Next song",
+        ["party.next-players"] = "New players",
+    };
+
+    private static string Text(string key) => Messages.GetValueOrDefault(key, key);
+
+    private void Notify(string key, Severity severity = Severity.Info) =>
+        Snackbar.Add(key.StartsWith("display.") ? key["display.".Length..] : Text(key), severity);
+
+    /// <summary>A "wrong song" notice, led in by a flavor line.</summary>
+    private void NotifyFlavored(string key) => Notify(PartyModes.PickFlavor("party.wrong-song." + key));
+
+    /// <summary>A server's text fit for a notice: trimmed, or "?" when there is none.</summary>
+    private static string PartiesSafe(string? text) => string.IsNullOrWhiteSpace(text) ? "?" : text.Trim();
+
+    /// <summary>
+    /// The page's screens: Setup and Pass are set by the start and the stops, Turn by the pass
+    /// screen's button, Over by the verdict that ends the game.
     /// </summary>
     private enum PartyScreen
     {

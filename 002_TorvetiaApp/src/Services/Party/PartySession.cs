@@ -2,10 +2,13 @@
  * Runs one party game and keeps its deck fed from the server. StartAsync builds a PartyGame and
  * fetches the first page, and only after that does it make this game the current one. TopUpAsync
  * refills the bag between turns. Every fetch excludes the tracks already played, so no card
- * repeats within a session. PlayerRoster stores player photos as small JPEG files, and SavedPlayer
- * and SavedPartySettings carry what is kept between games.
+ * repeats within a session. Between the fetches, the session plays the turns: the card drawn for
+ * the turn, its snippet, the visible swap, the once-per-turn "wrong song" redraw, the verdict.
+ * PlayerRoster stores player photos as small JPEG files, and SavedPlayer and SavedPartySettings
+ * carry what is kept between games.
  */
 using MudBlazor;
+using Torvetia.App.Services.Playback;
 using Torvetia.Core.Contracts;
 using Torvetia.Core.Party;
 
@@ -25,6 +28,24 @@ public sealed class PartySession
     /// </summary>
     private int _seed;
     private int _seedsLeft;
+    /// <summary>The turn's card: drawn, and not judged or skipped yet.</summary>
+    private PartyCard? _current;
+    /// <summary>The snippet whose end WaitPlaybackAsync reports.</summary>
+    private PlaybackSnippet? _snippet;
+    /// <summary>Whether the turn's "wrong song" redraw is spent.</summary>
+    private bool _redrawn;
+
+    public PartySession(TorvetiaApi api)
+    {
+        _api = api;
+        Info = new PartyInfo(MusicServices.All);
+    }
+
+    /// <summary>What the game page reads of the party: the services a party can play on.</summary>
+    public PartyInfo? Info { get; }
+
+    /// <summary>Raised when the party is put away (ResetToSetup).</summary>
+    public event EventHandler? Collected;
 
     public PartyGame Game { get; private set; } = new();
 
@@ -44,6 +65,7 @@ public sealed class PartySession
         // Game changes only after the first fetch succeeds, so an exception leaves the previous
         // game as Game.
         Game = game;
+        EndTurn();
         return game.StartTurn();
     }
 
@@ -92,7 +114,144 @@ public sealed class PartySession
     public bool InProgress => !Game.IsOver;
 
     public bool Paused { get; set; }
+
+    /// <summary>How many cards this game has drawn: the counter the next card gets.</summary>
+    public int CurrentCardCount => Game.Drawn.Count;
+
+    /// <summary>The turn's card, until its verdict or a skip.</summary>
+    public DeckCardDto? CurrentCard => _current?.Song;
+
+    /// <summary>The card this game drew at <paramref name="counter"/>.</summary>
+    public DeckCardDto Card(int counter) => Game.Drawn[counter].Song;
+
+    /// <summary>
+    /// Draws the turn's card. Nothing is drawn once the game is over or its deck ran out. An empty
+    /// bag gives NoMatching when the game never drew a card and Exhausted otherwise; when the
+    /// server had no card left either, the deck has run out.
+    /// </summary>
+    public PlayOutcome PickPlay()
+    {
+        if (Game.IsOver || OutOfCards)
+            return PlayOutcome.RoundOver;
+        if (Game.Bag.Count == 0)
+        {
+            OutOfCards = Exhausted;
+            return CurrentCardCount == 0 ? PlayOutcome.NoMatching : PlayOutcome.Exhausted;
+        }
+        EpisodeStartCounter = CurrentCardCount;
+        EpisodePinnedToModel = false;
+        _current = Game.Draw();
+        return PlayOutcome.Playable;
+    }
+
+    /// <summary>
+    /// The snippet's outcome once it ends. A snippet that a swap or a redraw replaced, or that was
+    /// stopped while its turn goes on (to replay the turn's card), never reports: the snippet that
+    /// took its place does.
+    /// </summary>
+    public async Task<PlaybackOutcome> WaitPlaybackAsync(PlaybackSnippet snippet)
+    {
+        _snippet = snippet;
+        var outcome = await snippet.Ended;
+        if (snippet != _snippet || outcome == PlaybackOutcome.Stopped && IsTurnActive())
+            await new TaskCompletionSource().Task;
+        return outcome;
+    }
+
+    /// <summary>Leaves the turn's card with no verdict and tops the bag up for the next pick.</summary>
+    public async Task SkipCardAsync()
+    {
+        _current = null;
+        await TryTopUpAsync(CancellationToken.None);
+    }
+
+    /// <summary>The visible swap: the turn's card gives way to the next one of the bag.</summary>
+    public async Task<PlayOutcome> SwapCurrentCardAsync()
+    {
+        await TryTopUpAsync(CancellationToken.None);
+        return PickPlay();
+    }
+
+    /// <summary>Whether a card is out and waits for its verdict.</summary>
+    public bool IsTurnActive() => _current is not null && !Game.IsOver;
+
+    /// <summary>Whether the redraw gets a new card; with the bag empty, the turn's card plays again.</summary>
+    public bool NextModelRedraws => Game.Bag.Count > 0;
+
+    /// <summary>Whether "wrong song, pick me another" can still redraw: once per turn.</summary>
+    public bool ModelActionHere => IsTurnActive() && !_redrawn;
+
+    /// <summary>
+    /// Spends the turn's redraw: the turn's own card (its ref) gives way to the next card of the
+    /// bag, which pins the episode to that card. With the bag empty, the turn's card stays.
+    /// </summary>
+    public DeckCardDto SwapRefWithModel()
+    {
+        _redrawn = true;
+        if (!NextModelRedraws)
+            return CurrentCard!;
+        _current = Game.Draw();
+        EpisodePinnedToModel = true;
+        return _current.Song;
+    }
+
+    /// <summary>The counter of the turn's own card: the episode is the turn's cards from there on.</summary>
+    public int? EpisodeStartCounter { get; private set; }
+
+    public bool HasEpisode => EpisodeStartCounter is not null;
+
+    /// <summary>Whether the redraw replaced the turn's own card.</summary>
+    public bool EpisodePinnedToModel { get; private set; }
+
+    /// <summary>Undoes the redraw: the turn's own card is the turn's card again.</summary>
+    public void EpisodeRefForcedUncata()
+    {
+        _current = Game.Drawn[EpisodeStartCounter!.Value];
+        EpisodePinnedToModel = false;
+    }
+
+    /// <summary>
+    /// The verdict on the turn's card: a right guess gives the player the card, a wrong one costs
+    /// a mistake. Unless that ends the game, the next player's turn starts and the bag is topped up.
+    /// </summary>
+    public async Task JudgeAsync(bool correct, CancellationToken ct)
+    {
+        Game.Judge(_current!, correct);
+        EndTurn();
+        if (Game.IsOver)
+            return;
+        Game.StartTurn();
+        await TryTopUpAsync(ct);
+    }
+
+    /// <summary>Puts the party away: no game and no turn left; Collected tells the pages.</summary>
+    public void ResetToSetup()
+    {
+        Game = new();
+        EndTurn();
+        Exhausted = OutOfCards = false;
+        Collected?.Invoke(this, EventArgs.Empty);
+    }
+
+    private void EndTurn()
+    {
+        _current = null;
+        EpisodeStartCounter = null;
+        EpisodePinnedToModel = _redrawn = false;
+    }
+
+    /// <summary>
+    /// TopUpAsync, where a failed or cancelled request leaves the bag as it is: the next pick tells.
+    /// </summary>
+    private async Task TryTopUpAsync(CancellationToken ct)
+    {
+        try { await TopUpAsync(ct); }
+        catch (Exception e) when (e is ApiException or OperationCanceledException) { }
+    }
 }
+
+/// <summary>The party as the game page sees it: the music services a party can play on.</summary>
+public sealed record PartyInfo(IReadOnlyList<MusicServiceInfo> Services);
 
 public sealed record SavedPlayer(string Id, string Name, string? PhotoFile);
 
@@ -127,6 +286,34 @@ public sealed class PlayerRoster
     private static string PhotoFolder => Path.Combine(FileSystem.AppDataDirectory, "player-photos");
 
     private readonly Dictionary<string, string?> _photoUrls = new();
+    /// <summary>The songs whose reference photo the server asked this device for.</summary>
+    private readonly HashSet<Guid> _uploads = [];
+
+    public PlayerRoster(IPreferences prefs)
+    {
+        _prefs = prefs;
+        Directory.CreateDirectory(PhotoFolder);
+    }
+
+    /// <summary>Forgets what a visit of the setup screen kept: the photos' addresses and the claimed uploads.</summary>
+    public void Clear()
+    {
+        _photoUrls.Clear();
+        _uploads.Clear();
+    }
+
+    /// <summary>Records that the server asked this device for the song's reference photo.</summary>
+    public void ClaimUpload(Guid masterSongId) => _uploads.Add(masterSongId);
+
+    public bool UploadClaimed(Guid masterSongId) => _uploads.Contains(masterSongId);
+
+    /// <summary>A stored photo as a data: address the web view can show; null when its file is gone.</summary>
+    public string? PhotoUrl(string file)
+    {
+        var path = Path.Combine(PhotoFolder, file);
+        return _photoUrls.TryGetValue(file, out var url) ? url
+            : _photoUrls[file] = File.Exists(path) ? "data:image/jpeg;base64," + Convert.ToBase64String(File.ReadAllBytes(path)) : null;
+    }
 
     public async Task<string?> AddPhotoAsync(bool camera)
     {
