@@ -1,17 +1,14 @@
 /*
  * Stand-in for Apple's AVFoundation and Foundation bindings, which exist only in the iOS workload.
- * It holds only what the preview player calls and plays no sound: the player keeps the address
- * it was given and whether it is playing.
+ * It holds only what the preview player calls and plays no sound.
  */
 namespace Foundation
 {
     public sealed class NSUrl
     {
-        private NSUrl(string value) => AbsoluteString = value;
+        private NSUrl() { }
 
-        public string AbsoluteString { get; }
-
-        public static NSUrl FromString(string value) => new(value);
+        public static NSUrl FromString(string value) => new();
     }
 }
 
@@ -23,20 +20,16 @@ namespace AVFoundation
     {
         private static readonly AVAudioSession Shared = new();
 
-        public AVAudioSessionCategory Category { get; private set; }
-        public bool Active { get; private set; }
-
         public static AVAudioSession SharedInstance() => Shared;
-        public void SetCategory(AVAudioSessionCategory category) => Category = category;
-        public void SetActive(bool active) => Active = active;
+        public void SetCategory(AVAudioSessionCategory category) { }
+        public void SetActive(bool active) { }
     }
 
-    public sealed class AVPlayer(Foundation.NSUrl url)
+    public sealed class AVPlayer
     {
-        public Foundation.NSUrl Url { get; } = url;
-        public bool Playing { get; private set; }
+        public AVPlayer(Foundation.NSUrl url) { }
 
-        public void Play() => Playing = true;
-        public void Pause() => Playing = false;
+        public void Play() { }
+        public void Pause() { }
     }
 }

@@ -19,7 +19,6 @@ namespace Plugin.AdMob
     /// <summary>An error reported by an ad.</summary>
     public interface IAdError
     {
-        string Message { get; }
     }
 
     /// <summary>One interstitial ad.</summary>

@@ -1,7 +1,6 @@
 /*
  * Stand-in for the ZXing.Net.Maui camera code-reader view, which no registry serves for plain
- * net10.0. There is no camera here: the view never detects a code on its own. Detect() raises the
- * event a real camera raises when it reads a code.
+ * net10.0. There is no camera here: the view never detects a code.
  */
 using Microsoft.Maui.Controls;
 
@@ -9,10 +8,7 @@ namespace ZXing.Net.Maui.Controls;
 
 public class CameraBarcodeReaderView : View
 {
-    public event EventHandler<BarcodeDetectionEventArgs>? BarcodesDetected;
-
-    public void Detect(string value) =>
-        BarcodesDetected?.Invoke(this, new BarcodeDetectionEventArgs([new BarcodeResult(value)]));
+    public event EventHandler<BarcodeDetectionEventArgs>? BarcodesDetected { add { } remove { } }
 }
 
 public sealed class BarcodeDetectionEventArgs(IReadOnlyList<BarcodeResult> results) : EventArgs
