@@ -41,6 +41,12 @@ public static class HostDevice
             .Invoke(null, [(Func<bool>)(() => true), (Action<Action>)(action => action())]);
     }
 
+    /// <summary>The newest file of a folder, or null when it has none or is missing.</summary>
+    internal static FileInfo? Newest(string? folder) =>
+        folder is not null && Directory.Exists(folder)
+            ? new DirectoryInfo(folder).GetFiles().OrderByDescending(f => f.LastWriteTimeUtc).FirstOrDefault()
+            : null;
+
     private static void Set(Type type, string field, object value) =>
         type.GetField(field, BindingFlags.NonPublic | BindingFlags.Static)!.SetValue(null, value);
 
@@ -125,11 +131,7 @@ public static class HostDevice
         public Task<List<FileResult>> PickVideosAsync(MediaPickerOptions? options = null) => Task.FromResult(new List<FileResult>());
         public Task<FileResult?> CaptureVideoAsync(MediaPickerOptions? options = null) => Task.FromResult<FileResult?>(null);
 
-        private static FileResult? Newest() =>
-            PhotoFolder is not null && Directory.Exists(PhotoFolder)
-                ? new DirectoryInfo(PhotoFolder).GetFiles().OrderByDescending(f => f.LastWriteTimeUtc)
-                    .Select(f => new FileResult(f.FullName)).FirstOrDefault()
-                : null;
+        private static FileResult? Newest() => HostDevice.Newest(PhotoFolder) is { } file ? new FileResult(file.FullName) : null;
     }
 
     private sealed class HostFileSystem(string dataFolder, string packageFolder) : IFileSystem

@@ -1,6 +1,7 @@
 /*
- * Job 3, scan and play: the Game page from Sources to Player over the server stand-in, with a
- * scanner that reads a given outcome; a denied or missing camera; Back one screen at a time.
+ * Job 3, scan and play: the Game page from Sources to Player over the server stand-in, with the card
+ * held to the host's camera stand-in; the lookup's other answers; a denied camera or no card; Back
+ * one screen at a time.
  */
 using Bunit;
 using Microsoft.AspNetCore.Components;
@@ -14,17 +15,19 @@ namespace Torvetia.Tests;
 
 public class GameTests
 {
-    private sealed class ReadingScanner(ScanOutcome outcome) : IScannerService
+    private sealed class DeniedCamera : IScannerService
     {
-        public Task<ScanOutcome> ScanAsync() => Task.FromResult(outcome);
+        public Task<ScanOutcome> ScanAsync() => Task.FromResult(new ScanOutcome(ScanOutcomeKind.PermissionDenied));
         public void OpenAppSettings() { }
     }
 
-    /// <summary>The page with Spotify (listed first) and a mode picked, so it has scanned.</summary>
-    private static IRenderedComponent<Game> Scan(BunitContext context, ScanOutcome? outcome)
+    /// <summary>The page with Spotify (listed first) and a mode picked, so it has scanned the card
+    /// held to the camera: a file with the code, or none.</summary>
+    private static IRenderedComponent<Game> Scan(BunitContext context, string? code)
     {
-        if (outcome is not null)
-            context.Services.AddSingleton<IScannerService>(new ReadingScanner(outcome));
+        HostCamera.CardFolder = Directory.CreateTempSubdirectory().FullName;
+        if (code is not null)
+            File.WriteAllText(Path.Combine(HostCamera.CardFolder, "card.txt"), code);
         var page = context.Render<Game>();
         Click(page, "Pick");
         Click(page, "SimplePlay");
@@ -39,7 +42,7 @@ public class GameTests
     {
         HostDevice.Installed.Add("spotify");
         await using var context = await TestApp.ContextAsync();
-        var page = Scan(context, new(ScanOutcomeKind.Scanned, "TV-0007"));
+        var page = Scan(context, "TV-0007");
 
         page.WaitForAssertion(() => Assert.Contains("https://open.spotify.com/track/tvs0007", HostDevice.Opened));
         Assert.Contains("Midnight Ferry Waltz", page.Markup);
@@ -48,22 +51,38 @@ public class GameTests
     }
 
     [Fact]
-    public async Task A_code_the_server_does_not_know_is_not_found()
+    public async Task A_card_still_resolving_plays_on_retry()
     {
+        HostDevice.Installed.Add("spotify");
         await using var context = await TestApp.ContextAsync();
-        var page = Scan(context, new(ScanOutcomeKind.Scanned, "TV-9999"));
-        page.WaitForAssertion(() => Assert.Contains("song was not found", page.Markup));
+        var page = Scan(context, "TV-0100");
+        page.WaitForAssertion(() => Assert.Contains("still being matched", page.Markup));
+        Click(page, "Retry");
+        page.WaitForAssertion(() => Assert.Contains("Tin Can Thunder", page.Markup));
+        Assert.Contains("https://open.spotify.com/track/tvs0008", HostDevice.Opened);
     }
 
     [Theory]
-    [InlineData(true, "Camera access is off")]
-    [InlineData(false, "The camera can't be used here")] // the app's own scanner: no camera here
-    public async Task A_denied_or_missing_camera_shows_an_error_on_the_scanner_screen(bool denied, string error)
+    [InlineData("TV-9999", "song was not found")]
+    [InlineData("TV-0003", "This song is not on Spotify")]
+    public async Task A_card_with_no_song_or_none_on_the_picked_service_says_so(string code, string text)
     {
         await using var context = await TestApp.ContextAsync();
-        var page = Scan(context, denied ? new(ScanOutcomeKind.PermissionDenied) : null);
-        page.WaitForAssertion(() => Assert.Contains(error, page.Markup));
+        var page = Scan(context, code);
+        page.WaitForAssertion(() => Assert.Contains(text, page.Markup));
+    }
+
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public async Task A_denied_camera_shows_an_error_and_no_card_keeps_the_scanner_screen(bool denied)
+    {
+        await using var context = await TestApp.ContextAsync();
+        if (denied)
+            context.Services.AddSingleton<IScannerService>(new DeniedCamera());
+        var page = Scan(context, null);
         Assert.Contains("Scan a card", page.Markup);
+        Assert.Equal(denied, page.Markup.Contains("Camera access is off"));
     }
 
     [Fact]
@@ -71,7 +90,7 @@ public class GameTests
     {
         HostDevice.Installed.Remove("spotify");
         await using var context = await TestApp.ContextAsync();
-        var page = Scan(context, new(ScanOutcomeKind.Scanned, "TV-0001"));
+        var page = Scan(context, "TV-0001");
         page.WaitForAssertion(() => Assert.Contains("Install the Spotify app", page.Markup));
         var nav = context.Services.GetRequiredService<NavigationManager>();
         var memory = context.Services.GetRequiredService<GameMemory>();

@@ -2,10 +2,11 @@
  * What every test starts from, as the program joins it: the host stand-in's device part installed
  * once (its package folder bakes TORVETIA_SERVER_EDITABLE=true), the server stand-in running
  * in-process on a free loopback port, and a bUnit context holding the app's own registration
- * pointed at that server.
+ * pointed at that server, with the host's camera stand-in in place of the app's scanner.
  */
 using System.Runtime.CompilerServices;
 using Bunit;
+using Microsoft.Extensions.DependencyInjection;
 using Torvetia.App;
 using Torvetia.App.Services;
 using Torvetia.Host;
@@ -38,6 +39,7 @@ public static class TestApp
         var context = new BunitContext();
         context.JSInterop.Mode = JSRuntimeMode.Loose;
         context.Services.AddTorvetia();
+        context.Services.AddSingleton<IScannerService, HostCamera>();
         // The same device preferences that the registered AppSettings reads.
         new AppSettings(Microsoft.Maui.Storage.Preferences.Default).ApiUrl = await ServerUrlAsync();
         return context;

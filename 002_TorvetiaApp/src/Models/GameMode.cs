@@ -1,6 +1,7 @@
 namespace Torvetia.UI.Models;
 
-/// <summary>How a scanned card is played: the whole song, or a guess from its opening seconds.</summary>
+/// <summary>The mode picked before scanning: the screens call the music "your music" in SimplePlay and
+/// name the picked service in Heardle.</summary>
 public enum GameMode
 {
     SimplePlay,

@@ -238,23 +238,13 @@ public partial class Game : IDisposable
         await ScanAsync();
     }
 
-    /// <summary>Scans a card with the camera and looks it up. A denied or missing camera shows an
-    /// error and keeps the scanner screen.</summary>
+    /// <summary>Scans a card with the camera and looks it up. A denied camera shows an error and
+    /// keeps the scanner screen.</summary>
     private async Task ScanAsync()
     {
         _error = null;
         _cameraDenied = false;
-        ScanOutcome outcome;
-        try
-        {
-            outcome = await Scanner.ScanAsync();
-        }
-        catch (Exception e)
-        {
-            _error = $"The camera can't be used here ({e.Message}).";
-            return;
-        }
-
+        var outcome = await Scanner.ScanAsync();
         if (_disposed.IsCancellationRequested)
             return;
         if (outcome.Kind == ScanOutcomeKind.PermissionDenied)
