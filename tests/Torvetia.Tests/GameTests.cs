@@ -35,7 +35,7 @@ public class GameTests
     }
 
     private static void Click(IRenderedComponent<Game> page, string text) =>
-        page.FindAll("button").First(b => b.TextContent.Trim() == text).Click();
+        page.Act(() => page.FindAll("button").First(b => b.TextContent.Trim() == text).Click());
 
     [Fact]
     public async Task A_known_card_plays_on_the_picked_service_and_a_wrong_song_report_shows_the_outcome()

@@ -24,33 +24,34 @@ public class PartyTests
         var context = await TestApp.ContextAsync();
         var page = context.Render<PartyPage>(p => p.Add(x => x.ModeName, mode));
         page.WaitForAssertion(() => Assert.Contains("matching cards", page.Find("#count").TextContent));
-        page.Find("#snippet").Change("1");
-        page.Find("#limit").Change(limit.ToString());
+        page.Act(() => page.Find("#snippet").Change("1"));
+        page.Act(() => page.Find("#limit").Change(limit.ToString()));
         return (context, page);
     }
 
     /// <summary>Leaves only one library and one mode checked.</summary>
     private static void Only(IRenderedComponent<PartyPage> page, string library, string mode)
     {
-        while (page.FindAll("label.mud-checkbox").FirstOrDefault(l => l.QuerySelector("input")!.HasAttribute("checked")
-                   && l.TextContent.Trim() != library && l.TextContent.Trim() != mode) is { } box)
-            box.QuerySelector("input")!.Change(false);
+        AngleSharp.Dom.IElement? Other() => page.FindAll("label.mud-checkbox").FirstOrDefault(l =>
+            l.QuerySelector("input")!.HasAttribute("checked") && l.TextContent.Trim() != library && l.TextContent.Trim() != mode);
+        while (Other() is not null)
+            page.Act(() => Other()!.QuerySelector("input")!.Change(false));
     }
 
     /// <summary>Plays turns, each revealed and judged, until the victory screen; returns the revealed cards.</summary>
     private static List<string> PlayToTheEnd(IRenderedComponent<PartyPage> page, bool right)
     {
         var cards = new List<string>();
-        page.Find("#start").Click();
+        page.Act(() => page.Find("#start").Click());
         while (true)
         {
             page.WaitForAssertion(() => Assert.True(page.FindAll("#pass, #winner").Count > 0), TimeSpan.FromSeconds(10));
             if (page.FindAll("#winner").Count > 0)
                 return cards;
-            page.Find("#next").Click();
+            page.Act(() => page.Find("#next").Click());
             page.WaitForAssertion(() => page.Find("#reveal").Click(), TimeSpan.FromSeconds(10));
             cards.Add(page.Find("#card").TextContent);
-            page.Find(right ? "#right" : "#missed").Click();
+            page.Act(() => page.Find(right ? "#right" : "#missed").Click());
         }
     }
 
@@ -62,14 +63,14 @@ public class PartyTests
     {
         var (context, page) = await SetupAsync("party", limit: 2);
         await using var _ = context;
-        page.FindAll("div.gap-2 input")[0].Change("Ann");
+        page.Act(() => page.FindAll("div.gap-2 input")[0].Change("Ann"));
 
         var cards = PlayToTheEnd(page, right: true);
 
         Assert.Equal(4, cards.Count); // Ann, Player 2, Player 3, Ann
         Assert.Equal(cards.Count, cards.Distinct().Count());
         Assert.Contains("Ann wins!", page.Find("#winner").TextContent);
-        page.Find("#again").Click();
+        page.Act(() => page.Find("#again").Click());
         page.WaitForAssertion(() => Assert.Contains("Pass the phone to Ann", page.Find("#pass").TextContent));
     }
 
@@ -78,7 +79,7 @@ public class PartyTests
     {
         var (context, page) = await SetupAsync("solo", limit: 5);
         await using var _ = context;
-        page.Find("#mistakes").Change("2");
+        page.Act(() => page.Find("#mistakes").Change("2"));
 
         var cards = PlayToTheEnd(page, right: false);
 
@@ -94,11 +95,11 @@ public class PartyTests
         Only(page, "classics", "deep-cuts"); // a waltz and the spoken-word entry
         page.WaitForAssertion(() => Assert.Equal("2 matching cards", page.Find("#count").TextContent));
 
-        page.Find("#start").Click();
+        page.Act(() => page.Find("#start").Click());
         page.WaitForAssertion(() => page.Find("#next").Click());
         page.WaitForAssertion(() => page.Find("#reveal").Click(), TimeSpan.FromSeconds(10));
         Assert.Contains("Midnight Ferry Waltz", page.Find("#card").TextContent);
-        page.Find("#right").Click();
+        page.Act(() => page.Find("#right").Click());
         page.WaitForAssertion(() => page.Find("#next").Click());
 
         page.WaitForAssertion(() => Assert.Contains("out of cards", page.Find("#overview").TextContent), TimeSpan.FromSeconds(10));
@@ -110,12 +111,12 @@ public class PartyTests
     {
         var (context, page) = await SetupAsync("party", limit: 5);
         await using var _ = context;
-        page.Find("#snippet").Change("3");
+        page.Act(() => page.Find("#snippet").Change("3"));
         Only(page, "rock", "deep-cuts");
         page.WaitForAssertion(() => Assert.Equal("2 matching cards", page.Find("#count").TextContent));
         var session = context.Services.GetRequiredService<PartySession>();
 
-        page.Find("#start").Click();
+        page.Act(() => page.Find("#start").Click());
         page.WaitForAssertion(() => page.Find("#next").Click());
         page.WaitForAssertion(() => page.Find("#swap").Click());
         page.WaitForAssertion(() => page.Find("#reveal").Click(), TimeSpan.FromSeconds(10));
@@ -156,12 +157,12 @@ public class PartyTests
         var covers = Path.Combine(AppContext.BaseDirectory, "covers");
 
         File.Copy(Path.Combine(covers, "cd-01.png"), Path.Combine(photos, "a.png"));
-        page.Find("#scan").Click();
+        page.Act(() => page.Find("#scan").Click());
         page.WaitForAssertion(() => Assert.Equal("Neon Harbor – Paper Satellites", page.Find("#locked").TextContent));
 
         File.Copy(Path.Combine(covers, "cd-09.png"), Path.Combine(photos, "b.png"));
         File.SetLastWriteTimeUtc(Path.Combine(photos, "b.png"), DateTime.UtcNow.AddMinutes(1));
-        page.Find("#scan").Click();
+        page.Act(() => page.Find("#scan").Click());
         page.WaitForAssertion(() => Assert.Contains("That CD isn't in the collection.", Notices(context)));
 
         // A player's own photo can't be taken off the phone: a notice, not a crash.

@@ -23,20 +23,20 @@ public class SettingsTests
         var server = await TestApp.ServerUrlAsync();
         Assert.Equal(server, page.Find(".server-url input").GetAttribute("value"));
 
-        page.Find(".server-url input").Change("http://127.0.0.1:1");
-        page.Find("button.test").Click();
+        page.Act(() => page.Find(".server-url input").Change("http://127.0.0.1:1"));
+        page.Act(() => page.Find("button.test").Click());
         page.WaitForAssertion(() => Assert.Contains("Can't reach the server", page.Find(".result").TextContent));
-        page.Find("button.save").Click();
+        page.Act(() => page.Find("button.save").Click());
         await Assert.ThrowsAsync<ApiException>(() => api.AppConfigAsync(CancellationToken.None));
 
-        page.Find(".server-url input").Change("");
-        page.Find("button.test").Click();
+        page.Act(() => page.Find(".server-url input").Change(""));
+        page.Act(() => page.Find("button.test").Click());
         page.WaitForAssertion(() => Assert.Contains("No server address", page.Find(".result").TextContent));
 
-        page.Find(".server-url input").Change(server);
-        page.Find("button.test").Click();
+        page.Act(() => page.Find(".server-url input").Change(server));
+        page.Act(() => page.Find("button.test").Click());
         page.WaitForAssertion(() => Assert.Contains("The server answers", page.Find(".result").TextContent));
-        page.Find("button.save").Click();
+        page.Act(() => page.Find("button.save").Click());
         Assert.Equal(3, (await api.AppConfigAsync(CancellationToken.None)).Ads.InterstitialEverySongs);
     }
 

@@ -30,6 +30,12 @@ public static class TestApp
         HostDevice.Install(Path.Combine(Path.GetTempPath(), "torvetia-tests", Guid.NewGuid().ToString("N")),
             Path.Combine(AppContext.BaseDirectory, "package"), null);
 
+    /// <summary>Runs a step of a test on the renderer's thread, as a browser's event arrives: nothing
+    /// renders between finding an element and firing its event, and the handlers have run up to
+    /// their first wait when it returns.</summary>
+    public static void Act<T>(this IRenderedComponent<T> page, Action step) where T : Microsoft.AspNetCore.Components.IComponent =>
+        page.InvokeAsync(step).GetAwaiter().GetResult();
+
     /// <summary>The server stand-in's address.</summary>
     public static Task<string> ServerUrlAsync() => Server.Value;
 
