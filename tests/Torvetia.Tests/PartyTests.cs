@@ -166,7 +166,7 @@ public class PartyTests
         page.WaitForAssertion(() => Assert.Contains("That CD isn't in the collection.", Notices(context)));
 
         // A player's own photo can't be taken off the phone: a notice, not a crash.
-        await page.InvokeAsync(() => page.Find("button[aria-label=Photo]").Click());
+        page.Act(() => page.Find("button[aria-label=Photo]").Click());
         page.WaitForAssertion(() => Assert.Contains("The photo couldn't be taken here.", Notices(context)));
     }
 }
