@@ -88,6 +88,26 @@ public class PartyTests
     }
 
     [Fact]
+    public async Task A_handed_over_launch_starts_on_its_own_folders_page_and_a_failed_options_load_shows()
+    {
+        await using var context = await TestApp.ContextAsync();
+        var settings = new AppSettings(Microsoft.Maui.Storage.Preferences.Default);
+        settings.ApiUrl = "http://127.0.0.1:1";
+        PartyModes.PendingLaunch = new PartyLaunch("solo", "hits", 1, null);
+        var offline = context.Render<PartyPage>(p => p.Add(x => x.ModeName, "solo"));
+        offline.WaitForAssertion(() => Assert.Contains("Retry", offline.Find(".mud-alert").TextContent));
+
+        settings.ApiUrl = await TestApp.ServerUrlAsync();
+        PartyModes.PendingLaunch = new PartyLaunch("solo", "hits", 1, null);
+        var party = context.Render<PartyPage>(p => p.Add(x => x.ModeName, "party"));
+        Assert.EndsWith("/party/solo", context.Services.GetRequiredService<Microsoft.AspNetCore.Components.NavigationManager>().Uri);
+        // The router makes a new page for the solo route: that page takes the launch and starts.
+        var solo = context.Render<PartyPage>(p => p.Add(x => x.ModeName, "solo"));
+        solo.WaitForAssertion(() => Assert.Equal("Ready?", solo.Find("#pass").TextContent));
+        Assert.Empty(party.FindAll("#count, #pass"));
+    }
+
+    [Fact]
     public async Task The_entry_that_is_not_music_is_skipped_and_never_revealed()
     {
         var (context, page) = await SetupAsync("party", limit: 5);

@@ -108,9 +108,9 @@ public sealed class InstalledApps
             return AndroidPackages.TryGetValue(service, out var pkg) ? $"market://details?id={pkg}" : null;
         }
 
-        // If the service has no App Store id, this falls back to its scheme, or to null when it
-        // has no scheme either.
-        return AppStoreIds.TryGetValue(service, out var id) ? $"https://apps.apple.com/app/id{id}" : AppSchemes.GetValueOrDefault(service);
+        // If the service has no App Store id (or only the placeholder "0"), this falls back to its
+        // scheme, or to null when it has no scheme either.
+        return AppStoreIds.TryGetValue(service, out var id) && id != "0" ? $"https://apps.apple.com/app/id{id}" : AppSchemes.GetValueOrDefault(service);
     }
 
     /// <summary>

@@ -102,8 +102,8 @@ public partial class PartyPage : ComponentBase, IDisposable
     private TurnStage _stage;
     private int? _slot;
     /// <summary>
-    /// Consecutive auto-skips in StartTurnAsync; once it passes 5 the loop gives up and shows the
-    /// overview.
+    /// Consecutive auto-skips in StartTurnAsync and AutoSkipAsync; once it passes 5 the turn gives
+    /// up and shows the overview.
     /// </summary>
     private int _autoSkips;
     /// <summary>
@@ -132,10 +132,13 @@ public partial class PartyPage : ComponentBase, IDisposable
         Roster.Clear();
 
         // A launch handed over from another screen may belong to the other folder:
-        // hop to the right folder's setup before loading options and applying it.
+        // hop to the right folder's setup, whose new page loads the options and applies it.
         if (PartyModes.PendingLaunch is { } launch
             && PartyModes.IsSolo(launch.ModeName) != Solo)
+        {
             Nav.NavigateTo(TorvetiaApi.LocalFolder + "/party/" + launch.ModeName, replace: true);
+            return;
+        }
         // Must run before the pending launch is applied, because the launch copies _options into
         // the setup.
         await LoadOptionsAsync();
@@ -143,6 +146,9 @@ public partial class PartyPage : ComponentBase, IDisposable
         {
             // Cleared at once so the same launch is not applied again on a later visit.
             PartyModes.PendingLaunch = null;
+            // Without the server's options there is nothing to apply it to: the setup screen shows
+            // the failure.
+            if (_options is null) return;
             _setup.Options = _options;
             // The launch replaces the seeded selection: one preset mode and its own card limit.
             _setup.SelectedModes.Clear();
@@ -326,9 +332,9 @@ public partial class PartyPage : ComponentBase, IDisposable
     /// </summary>
     private async Task StartTurnAsync()
     {
-        // Each call resets the stage and the skip streak before picking.
+        // Each call resets the stage before picking; the skip streak runs on through the calls
+        // that AutoSkipAsync makes, until a card plays through.
         _stage = TurnStage.Picking;
-        _autoSkips = 0;
         while (true)
         {
             // Read before PickPlay, so a count of 0 marks the state before this draw.
@@ -337,7 +343,6 @@ public partial class PartyPage : ComponentBase, IDisposable
             switch (Session.PickPlay())
             {
                 case Torvetia.Core.Party.PlayOutcome.Playable:
-                    _autoSkips = 0; // a live turn resets the streak
                     await PlayCardAsync(Session.CurrentCard!);
                     return;
                 // A finished round opens the overview and ends the turn loop.
@@ -378,6 +383,7 @@ public partial class PartyPage : ComponentBase, IDisposable
         switch (await Session.WaitPlaybackAsync(session))
         {
             case PlaybackOutcome.Finished:
+                _autoSkips = 0; // a live turn resets the streak
                 _slot = 1000;
                 _stage = TurnStage.Played;
                 break;
@@ -407,9 +413,15 @@ public partial class PartyPage : ComponentBase, IDisposable
     private async Task AutoSkipAsync(string message)
     {
         // Announces the skip, then calls StartTurnAsync again, so the two methods recurse until a
-        // card plays or the loop gives up.
+        // card plays or the streak passes 5 and the overview shows.
         Notify(message);
         await Session.SkipCardAsync();
+        if (++_autoSkips > 5)
+        {
+            _overview = true;
+            _stage = TurnStage.Inactive;
+            return;
+        }
         await StartTurnAsync();
     }
 
