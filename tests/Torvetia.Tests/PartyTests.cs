@@ -98,12 +98,13 @@ public class PartyTests
         offline.WaitForAssertion(() => Assert.Contains("Retry", offline.Find(".mud-alert").TextContent));
 
         settings.ApiUrl = await TestApp.ServerUrlAsync();
-        PartyModes.PendingLaunch = new PartyLaunch("solo", "hits", 1, null);
+        PartyModes.PendingLaunch = new PartyLaunch("solo", "hits", 1, [("Ann", null)]);
         var party = context.Render<PartyPage>(p => p.Add(x => x.ModeName, "party"));
         Assert.EndsWith("/party/solo", context.Services.GetRequiredService<Microsoft.AspNetCore.Components.NavigationManager>().Uri);
         // The router makes a new page for the solo route: that page takes the launch and starts.
         var solo = context.Render<PartyPage>(p => p.Add(x => x.ModeName, "solo"));
         solo.WaitForAssertion(() => Assert.Equal("Ready?", solo.Find("#pass").TextContent));
+        Assert.Equal("Ann", context.Services.GetRequiredService<PartySession>().Game.Player?.Name);
         Assert.Empty(party.FindAll("#count, #pass"));
     }
 

@@ -157,10 +157,13 @@ public partial class PartyPage : ComponentBase, IDisposable
             _setup.Libraries.Clear();
             _setup.Libraries.UnionWith(_options.Libraries); // a handed-over game = everything the server plays
             // Named players are added after any blank rows LoadOptionsAsync already seeded, each
-            // with a new Guid.
+            // with a new Guid; solo plays its first row only, so there they take the blank row's place.
             if (pending.Players is { Count: > 0 } players)
+            {
+                if (Solo) _setup.Players.Clear();
                 foreach (var (name, photo) in players)
                     _setup.Players.Add(new SetupPlayer(Guid.NewGuid(), name, photo));
+            }
             // Starts the game at once, skipping the setup screen.
             await StartAsync();
         }
