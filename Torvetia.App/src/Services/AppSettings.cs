@@ -6,11 +6,11 @@ namespace Torvetia.App.Services;
 /// </summary>
 public sealed class AppSettings
 {
-    private Microsoft.Maui.Storage.IPreferences fb;
+    private IPreferences _prefs;
 
-    public AppSettings(Microsoft.Maui.Storage.IPreferences preferences)
+    public AppSettings(IPreferences preferences)
     {
-        this.fb = preferences;
+        _prefs = preferences;
     }
 
     /// <summary>Whether this build lets the user edit the server settings.</summary>
@@ -19,42 +19,42 @@ public sealed class AppSettings
 
     /// <summary>True for on-device-only use — no server address, or LocalStack switched on.</summary>
     public bool LocalMode =>
-        Microsoft.Maui.Storage.Preferences.Default.Get("LocalStack", false)
+        Preferences.Default.Get("LocalStack", false)
         || string.IsNullOrEmpty(ApiUrl)
-        || Microsoft.Maui.Storage.Preferences.Default.Get("StartPreview", false);
+        || Preferences.Default.Get("StartPreview", false);
 
     public bool HasApiUrl => !string.IsNullOrWhiteSpace(ApiUrl);
 
     /// <summary>The server URL: a device override wins, then the build's default.</summary>
     public string ApiUrl
     {
-        get => fb.Get("ApiUrl", DefaultApiUrl);
-        set => fb.Set("ApiUrl", value?.Trim() ?? "");
+        get => _prefs.Get("ApiUrl", DefaultApiUrl);
+        set => _prefs.Set("ApiUrl", value?.Trim() ?? "");
     }
 
     /// <summary>The audio source this app plays at.</summary>
     public string SelectedService
     {
-        get => Service.DeviceForApp(OperatingSystem.IsAndroid(), fb.Get<string>("SelectedService", null));
-        set => fb.Set("SelectedService", value?.Trim() ?? "");
+        get => Service.DeviceForApp(OperatingSystem.IsAndroid(), _prefs.Get<string>("SelectedService", null));
+        set => _prefs.Set("SelectedService", value?.Trim() ?? "");
     }
 
     /// <summary>The App key sent to the server, when the build does not carry one.</summary>
     public string? AppKey
     {
-        get => string.IsNullOrWhiteSpace(fb.Get("AppKey", "")) ? null : fb.Get("AppKey", "")!.Trim();
-        set => fb.Set("AppKey", value?.Trim() ?? "");
+        get => string.IsNullOrWhiteSpace(_prefs.Get("AppKey", "")) ? null : _prefs.Get("AppKey", "")!.Trim();
+        set => _prefs.Set("AppKey", value?.Trim() ?? "");
     }
 
     /// <summary>This device's party credential, or null before the setup screen mints it.</summary>
     public string? DeviceCredential
     {
-        get => fb.Get<string>("DeviceCredential", null);
-        set { if (string.IsNullOrEmpty(value)) fb.Remove("DeviceCredential"); else fb.Set("DeviceCredential", value); }
+        get => _prefs.Get<string>("DeviceCredential", null);
+        set { if (string.IsNullOrEmpty(value)) _prefs.Remove("DeviceCredential"); else _prefs.Set("DeviceCredential", value); }
     }
 
     /// <summary>The raw anonymous id, for display.</summary>
-    public string DisplayDeviceId => PartyDeviceId.Get(fb);
+    public string DisplayDeviceId => PartyDeviceId.Get(_prefs);
 
     /// <summary>Device name + anonymous id, so the server can drop an offline device from the player list.</summary>
     public string DeviceId => Label == null ? DisplayDeviceId : $"{Label}|{DisplayDeviceId}";
@@ -87,7 +87,7 @@ public static class PartyDeviceId
 {
     private const string Key = "party.device-id";
 
-    public static string Get(Microsoft.Maui.Storage.IPreferences prefs)
+    public static string Get(IPreferences prefs)
     {
         var id = prefs.Get<string?>(Key, null);
         if (string.IsNullOrEmpty(id))
