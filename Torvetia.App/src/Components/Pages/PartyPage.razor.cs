@@ -73,7 +73,7 @@ public partial class PartyPage : ComponentBase, IDisposable
     /// <summary>
     /// StartAsync sets this to Pass; NextAsync and a stopped snippet put it back to Setup.
     /// </summary>
-    private PartyPage.PartyScreen _screen = PartyPage.PartyScreen.Setup;
+    private PartyScreen _screen = PartyScreen.Setup;
     private readonly PartySetupModel _setup = new PartySetupModel();
     /// <summary>
     /// Null until LoadOptionsAsync succeeds; when it fails, _optionsError holds the exception
@@ -319,7 +319,7 @@ public partial class PartyPage : ComponentBase, IDisposable
             else await Session.StartAsync(Mode, _setup.Players.Select((p, i) => p.ToPlayer(i)).ToList(), Query,
                 _setup.PointLimit, 0, _disposed.Token);
             // The pass screen waits for the player: PlayTurnAsync picks the first turn.
-            _screen = PartyPage.PartyScreen.Pass;
+            _screen = PartyScreen.Pass;
         }
         catch (ApiException) { Notify("party.start-failed", Severity.Error); }
         finally { _busy = false; }
@@ -345,15 +345,15 @@ public partial class PartyPage : ComponentBase, IDisposable
             string skipMessage;
             switch (Session.PickPlay())
             {
-                case Torvetia.Core.Party.PlayOutcome.Playable:
+                case PlayOutcome.Playable:
                     await PlayCardAsync(Session.CurrentCard!);
                     return;
                 // A finished round opens the overview and ends the turn loop.
-                case Torvetia.Core.Party.PlayOutcome.RoundOver:
+                case PlayOutcome.RoundOver:
                     _overview = true;
                     _stage = TurnStage.Inactive;
                     return;
-                case Torvetia.Core.Party.PlayOutcome.NoMatching: skipMessage = "party.skip.no-match"; break;
+                case PlayOutcome.NoMatching: skipMessage = "party.skip.no-match"; break;
                 // Exhausted and any other unlisted outcome fall into this branch.
                 default: skipMessage = "party.skip.could-not-draw"; break; // Exhausted
             }
@@ -396,17 +396,17 @@ public partial class PartyPage : ComponentBase, IDisposable
                 // A song that won't play is a dead end, not a "guess". When the file
                 // is not music (podcasts/audiobooks), say so.
                 if (session.Status ==
-                    Torvetia.App.Services.Playback.PlaybackService.ErrorNotMusicStatus)
+                    PlaybackService.ErrorNotMusicStatus)
                     Notify("party.not-music");
                 else
                     Notify("party.snippet.error");
                 await AutoSkipAsync(PartyModes.PickFlavor(
-                    session.Status == Torvetia.App.Services.Playback.PlaybackService.ErrorNotMusicStatus
+                    session.Status == PlaybackService.ErrorNotMusicStatus
                         ? "party.skip.not-music" : "party.skip.cant-play"));
                 break;
             // A stop returns to setup at once, with no further state change or re-render here.
             default: // Stopped — the screen was pulled away (the music already stopped)
-                _screen = PartyPage.PartyScreen.Setup;
+                _screen = PartyScreen.Setup;
                 return;
         }
         await InvokeAsync(StateHasChanged);
@@ -446,22 +446,22 @@ public partial class PartyPage : ComponentBase, IDisposable
     private async Task SwapCardAsync()
     {
         // Acts only on the turn screen while a card is playing and nothing else is running.
-        if (_screen != PartyPage.PartyScreen.Turn || _stage != TurnStage.Playing || _busy) return;
+        if (_screen != PartyScreen.Turn || _stage != TurnStage.Playing || _busy) return;
         _busy = true;
         try
         {
             switch (await Session.SwapCurrentCardAsync())
             {
-                case Torvetia.Core.Party.PlayOutcome.Playable:
+                case PlayOutcome.Playable:
                     await PlayCardAsync(Session.CurrentCard!);
                     break;
-                case Torvetia.Core.Party.PlayOutcome.RoundOver:
+                case PlayOutcome.RoundOver:
                     _overview = true;
                     _stage = TurnStage.Inactive;
                     break;
                 // When no replacement is found, only a notice is shown and the stage stays
                 // Playing.
-                case Torvetia.Core.Party.PlayOutcome.NoMatching:
+                case PlayOutcome.NoMatching:
                     Notify("swap.skipped.no-match");
                     break;
                 default: // Exhausted
@@ -474,30 +474,30 @@ public partial class PartyPage : ComponentBase, IDisposable
 
     // In-app back navigation: first closes the overview or the quit prompt, and
     // asks before leaving a live game.
-    private System.Threading.Tasks.ValueTask OnLocationChanging(LocationChangingContext context)
+    private ValueTask OnLocationChanging(LocationChangingContext context)
     {
         // Lets the page's own departures and intercepted links through untouched.
-        if (_leaving || context.IsNavigationIntercepted) return System.Threading.Tasks.ValueTask.CompletedTask;
+        if (_leaving || context.IsNavigationIntercepted) return ValueTask.CompletedTask;
         // Each back press undoes one thing, in this order: close the overview, close the quit
         // prompt, or ask before leaving a live game. Anything else navigates normally.
         if (_overview) { _overview = false; }
         else if (_confirmQuit) { _confirmQuit = false; }
-        else if (_screen is PartyPage.PartyScreen.Pass or PartyPage.PartyScreen.Turn) { _confirmQuit = true; }
-        else { return System.Threading.Tasks.ValueTask.CompletedTask; }
+        else if (_screen is PartyScreen.Pass or PartyScreen.Turn) { _confirmQuit = true; }
+        else { return ValueTask.CompletedTask; }
         context.PreventNavigation();
         StateHasChanged();
-        return System.Threading.Tasks.ValueTask.CompletedTask;
+        return ValueTask.CompletedTask;
     }
 
-    private System.Threading.Tasks.Task BackToModesAsync()
+    private Task BackToModesAsync()
     {
         // Set before navigating so OnLocationChanging does not block this navigation.
         _leaving = true;
         _backHandler?.Dispose();
         // From the victory screen the page goes home; from anywhere else it goes to the local
         // folder.
-        Nav.NavigateTo(_screen == PartyPage.PartyScreen.Over ? "/" : TorvetiaApi.LocalFolder);
-        return System.Threading.Tasks.Task.CompletedTask;
+        Nav.NavigateTo(_screen == PartyScreen.Over ? "/" : TorvetiaApi.LocalFolder);
+        return Task.CompletedTask;
     }
 
     /// <summary>The top-bar back arrow: one step back through the party's own pages,
@@ -509,9 +509,9 @@ public partial class PartyPage : ComponentBase, IDisposable
         if (_confirmQuit) { _confirmQuit = false; StateHasChanged(); return; }
         // Releases the foreground hold before the page leaves or asks to quit.
         await StayInFront.ReleaseForegroundAsync();
-        if (_screen == PartyPage.PartyScreen.Over) Nav.NavigateTo("/");
+        if (_screen == PartyScreen.Over) Nav.NavigateTo("/");
         else if (Solo && Session.IsTurnActive()) _confirmQuit = true;   // a soloist has no overview to step back to
-        else Nav.NavigateTo(Torvetia.App.Services.TorvetiaApi.LocalFolder);
+        else Nav.NavigateTo(TorvetiaApi.LocalFolder);
         StateHasChanged();
     }
 
@@ -533,7 +533,7 @@ public partial class PartyPage : ComponentBase, IDisposable
         Session.ResetToSetup();
         // Clears the players so LoadOptionsAsync seeds fresh blank rows in party mode.
         _setup.Players.Clear();
-        _screen = PartyPage.PartyScreen.Setup;
+        _screen = PartyScreen.Setup;
         await LoadOptionsAsync(); // fresh libraries/counts for the next round
     }
 
@@ -578,7 +578,7 @@ public partial class PartyPage : ComponentBase, IDisposable
     /// <summary>The pass screen's button: the player has the phone, and the turn's card plays.</summary>
     private async Task PlayTurnAsync()
     {
-        _screen = PartyPage.PartyScreen.Turn;
+        _screen = PartyScreen.Turn;
         await StartTurnAsync();
     }
 
@@ -590,14 +590,14 @@ public partial class PartyPage : ComponentBase, IDisposable
     {
         _revealed = false;
         await Session.JudgeAsync(correct, _turnCts.Token);
-        _screen = Game.IsOver ? PartyPage.PartyScreen.Over : PartyPage.PartyScreen.Pass;
+        _screen = Game.IsOver ? PartyScreen.Over : PartyScreen.Pass;
     }
 
     /// <summary>The quit prompt's Leave: the party is put away, its music stopped, the page left.</summary>
     private async Task QuitAsync()
     {
         Session.ResetToSetup();
-        _screen = PartyPage.PartyScreen.Setup;
+        _screen = PartyScreen.Setup;
         await Playback.StopAsync();
         await BackToModesAsync();
     }
