@@ -272,7 +272,7 @@ public partial class PartyPage : ComponentBase, IDisposable
             if (scan.Decision == ScanDecision.Locked)
             {
                 player.LockScan(scan);
-                Notify("display." + PartiesSafe(scan.Title), Severity.Success);   // the locked song's name
+                Notify("display." + NoticeText(scan.Title), Severity.Success);   // the locked song's name
                 // The enrolment is not awaited, and its result or failure is never observed here.
                 if (enroll)
                     // fire-and-forget: a slow connection must never stall the start flow below.
@@ -663,7 +663,7 @@ public partial class PartyPage : ComponentBase, IDisposable
     private void NotifyFlavored(string key) => Notify(PartyModes.PickFlavor("party.wrong-song." + key));
 
     /// <summary>A server's text fit for a notice: trimmed, or "?" when there is none.</summary>
-    private static string PartiesSafe(string? text) => string.IsNullOrWhiteSpace(text) ? "?" : text.Trim();
+    private static string NoticeText(string? text) => string.IsNullOrWhiteSpace(text) ? "?" : text.Trim();
 
     /// <summary>
     /// The page's screens: Setup and Pass are set by the start and the stops, Turn by the pass
