@@ -377,10 +377,10 @@ public partial class PartyPage : ComponentBase, IDisposable
     {
         _stage = TurnStage.Playing;
 
-        // The tuning value is multiplied by 1000 before playback, so a TuningCard of 20 passes
+        // The snippet length is multiplied by 1000 before playback, so a SnippetSeconds of 20 passes
         // 20000.
         var session = Playback.StartSnippet(
-            Api.DeckClient.AudioUrl(card.MasterSongId, card.CdId), _setup.TuningCard * 1000);
+            Api.DeckClient.AudioUrl(card.MasterSongId, card.CdId), _setup.SnippetSeconds * 1000);
 
         // Waits for the snippet to finish, fail or be stopped; the outcome decides the next step.
         switch (await Session.WaitPlaybackAsync(session))

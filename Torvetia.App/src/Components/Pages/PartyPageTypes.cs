@@ -43,7 +43,7 @@ public sealed class PartySetupModel
     /// <summary>The mistakes the solo player may make.</summary>
     public int Mistakes { get; set; } = PartyDefaults.SoloMistakes;
     /// <summary>A snippet's length in seconds.</summary>
-    public int TuningCard { get; set; } = 20;
+    public int SnippetSeconds { get; set; } = 20;
 }
 
 /// <summary>A player row of the setup screen.</summary>
