@@ -538,36 +538,36 @@ public partial class PartyPage : ComponentBase, IDisposable
     }
 
     /// <summary>
-    /// "Wrong song, pick me another": a model ref re-picks at once while the round
+    /// "Wrong song, pick me another": the turn's card is redrawn at once while the turn
     /// allows it; outside that window the card is replayed or skipped.
     /// </summary>
     private async Task WrongSongAsync()
     {
-        // Does nothing unless a model action or an episode is available, and never while the quit
+        // Does nothing unless a redraw or the turn's own card is available, and never while the quit
         // prompt is open or work is running.
-        if (!(Session.ModelActionHere || Session.HasEpisode) || _confirmQuit || _busy) return;
-        if (Session.ModelActionHere)
+        if (!(Session.CanRedraw || Session.HasTurnCard) || _confirmQuit || _busy) return;
+        if (Session.CanRedraw)
         {
-            // The message key depends on whether the next model action redraws.
-            NotifyFlavored(Session.NextModelRedraws ? "redrawn" : "one.per.round");
-            await PlayCardAsync(Session.SwapRefWithModel());
+            // The message key depends on whether the redraw gets a new card.
+            NotifyFlavored(Session.RedrawGetsNewCard ? "redrawn" : "one.per.round");
+            await PlayCardAsync(Session.Redraw());
         }
         else
         {
-            // A pinned episode stops the music, forces the ref and replays from the episode's
-            // start card.
-            if (Session.HasEpisode && Session.EpisodePinnedToModel)
+            // After a redraw, the music stops, the redraw is undone and the turn's own card
+            // plays again.
+            if (Session.HasTurnCard && Session.RedrawReplacedCard)
             {
                 await Playback.StopAsync();
-                Session.EpisodeRefForcedUncata();
-                await PlayCardAsync(Session.Card(Session.EpisodeStartCounter!.Value));
+                Session.UndoRedraw();
+                await PlayCardAsync(Session.Card(Session.TurnCardCounter!.Value));
                 return;
             }
             await Playback.StopAsync();
-            // Without a pinned episode, the page replays from the episode's start card when one
-            // exists and otherwise skips the card.
-            if (Session.HasEpisode && !Session.EpisodePinnedToModel)
-                await PlayCardAsync(Session.Card(Session.EpisodeStartCounter!.Value));
+            // Without a redraw, the page replays the turn's own card when there is one and
+            // otherwise skips the card.
+            if (Session.HasTurnCard && !Session.RedrawReplacedCard)
+                await PlayCardAsync(Session.Card(Session.TurnCardCounter!.Value));
             else
                 await SkipAsync();
         }

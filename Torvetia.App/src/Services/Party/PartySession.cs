@@ -138,8 +138,8 @@ public sealed class PartySession
             OutOfCards = Exhausted;
             return CurrentCardCount == 0 ? PlayOutcome.NoMatching : PlayOutcome.Exhausted;
         }
-        EpisodeStartCounter = CurrentCardCount;
-        EpisodePinnedToModel = false;
+        TurnCardCounter = CurrentCardCount;
+        RedrawReplacedCard = false;
         _current = Game.Draw();
         return PlayOutcome.Playable;
     }
@@ -176,38 +176,38 @@ public sealed class PartySession
     public bool IsTurnActive() => _current is not null && !Game.IsOver;
 
     /// <summary>Whether the redraw gets a new card; with the bag empty, the turn's card plays again.</summary>
-    public bool NextModelRedraws => Game.Bag.Count > 0;
+    public bool RedrawGetsNewCard => Game.Bag.Count > 0;
 
     /// <summary>Whether "wrong song, pick me another" can still redraw: once per turn.</summary>
-    public bool ModelActionHere => IsTurnActive() && !_redrawn;
+    public bool CanRedraw => IsTurnActive() && !_redrawn;
 
     /// <summary>
-    /// Spends the turn's redraw: the turn's own card (its ref) gives way to the next card of the
-    /// bag, which pins the episode to that card. With the bag empty, the turn's card stays.
+    /// Spends the turn's redraw: the turn's own card gives way to the next card of the bag, which
+    /// becomes the turn's card. With the bag empty, the turn's card stays.
     /// </summary>
-    public DeckCardDto SwapRefWithModel()
+    public DeckCardDto Redraw()
     {
         _redrawn = true;
-        if (!NextModelRedraws)
+        if (!RedrawGetsNewCard)
             return CurrentCard!;
         _current = Game.Draw();
-        EpisodePinnedToModel = true;
+        RedrawReplacedCard = true;
         return _current.Song;
     }
 
-    /// <summary>The counter of the turn's own card: the episode is the turn's cards from there on.</summary>
-    public int? EpisodeStartCounter { get; private set; }
+    /// <summary>The counter of the turn's own card, the one it drew before any redraw.</summary>
+    public int? TurnCardCounter { get; private set; }
 
-    public bool HasEpisode => EpisodeStartCounter is not null;
+    public bool HasTurnCard => TurnCardCounter is not null;
 
     /// <summary>Whether the redraw replaced the turn's own card.</summary>
-    public bool EpisodePinnedToModel { get; private set; }
+    public bool RedrawReplacedCard { get; private set; }
 
     /// <summary>Undoes the redraw: the turn's own card is the turn's card again.</summary>
-    public void EpisodeRefForcedUncata()
+    public void UndoRedraw()
     {
-        _current = Game.Drawn[EpisodeStartCounter!.Value];
-        EpisodePinnedToModel = false;
+        _current = Game.Drawn[TurnCardCounter!.Value];
+        RedrawReplacedCard = false;
     }
 
     /// <summary>
@@ -236,8 +236,8 @@ public sealed class PartySession
     private void EndTurn()
     {
         _current = null;
-        EpisodeStartCounter = null;
-        EpisodePinnedToModel = _redrawn = false;
+        TurnCardCounter = null;
+        RedrawReplacedCard = _redrawn = false;
     }
 
     /// <summary>
