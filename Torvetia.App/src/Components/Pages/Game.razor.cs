@@ -180,7 +180,7 @@ public partial class Game : IDisposable
     private MusicServiceInfo? SelectedInfo =>
         _selectedService is null
             ? null
-            : _sources.FirstOrDefault(o => o.ServiceDomain == _selectedService)?.Service;
+            : _sources.FirstOrDefault(o => o.ServiceKey == _selectedService)?.Service;
 
     /// How the screens name the music being played.
     private string CurrentServiceName =>
@@ -198,10 +198,10 @@ public partial class Game : IDisposable
         Unknown,
     }
 
-    /// <summary>A music service as the Sources screen lists it. ServiceDomain is its contract key.</summary>
+    /// <summary>A music service as the Sources screen lists it. ServiceKey is its contract key.</summary>
     private sealed record MusicSourceOption(MusicServiceInfo Service, string DisplayName, bool Installed)
     {
-        public string ServiceDomain => Service.Key;
+        public string ServiceKey => Service.Key;
     }
 
     /// <summary>Where the server's lookup of the card stands.</summary>
@@ -224,7 +224,7 @@ public partial class Game : IDisposable
 
     private void PickSource(MusicSourceOption option)
     {
-        _selectedService = option.ServiceDomain;
+        _selectedService = option.ServiceKey;
         SetScreen(GameScreen.Modes);
     }
 
