@@ -17,7 +17,7 @@ public sealed record AdSettings
     public bool InterstitialEnabled { get; init; } = false;
 
     /// <summary>Show an interstitial after this many played songs. 3–100.</summary>
-    public int InterstitialEverySongs { get; init; } = 10;
+    public int InterstitialEverySongs { get; init; } = DefaultEverySongs;
 
     /// <summary>
     /// DefaultEverySongs matches the property's initial value of 10. MinEverySongs and
@@ -68,7 +68,7 @@ public sealed class InterstitialPacer
     /// </summary>
     public int SongsSinceLastAd { get; private set; }
 
-    private int lastCountedCardId = -1;
+    private int _lastCountedCardId = -1;
 
     /// <summary>True while a screen is open on which no banner may show.</summary>
     public bool OnSensitiveScreen { get; set; }
